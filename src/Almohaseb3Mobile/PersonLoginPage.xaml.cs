@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Almohaseb3Mobile {
+    public partial class PersonLoginPage : global::Xamarin.Forms.ContentPage {
+        private List<global::RemoteBusinessManager.Person> persons;
+        private global::RemoteBusinessManager.Person person;
+        private global::RemoteBusinessManager.ActivityPlace place;
+        private int index;
+        private MyView popupView;
+
+        public PersonLoginPage() {
+            InitializeComponent();
+        }
+
+        [Obsolete]
+        protected override bool OnBackButtonPressed() {
+            // Back key closes an open popup first; returning true consumes the press so the page
+            // stays.
+            if (popupView != null) {
+                if (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count != 0) {
+                    Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
+                    // Cleared so the next back press, with no popup open, leaves the page through
+                    // the base handler.
+                    popupView = null;
+                    return true;
+                }
+                else {
+                    return base.OnBackButtonPressed();
+                }
+            }
+            return base.OnBackButtonPressed();
+        }
+
+        [Obsolete]
+        public PersonLoginPage(List<global::RemoteBusinessManager.Person> people, global::RemoteBusinessManager.ActivityPlace place, int index) {
+            InitializeComponent();
+            this.place = place;
+            this.index = index;
+            persons = people;
+            personListView.ItemsSource = persons;
+            personListView.ItemTapped += (sender, itemm) => {
+                person = (global::RemoteBusinessManager.Person) itemm.Item;
+                popupView = new MyView((global::RemoteBusinessManager.Person) itemm.Item, this);
+                Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(popupView);
+            };
+        }
+
+        /// <summary>
+        /// Reads the person saved by the last row tap, so it is null until a row is tapped.
+        /// </summary>
+        public void Login() {
+            Navigation.PushAsync(new MovementDatePage(person, person.name, place, index));
+        }
+
+        private void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e) {
+            string keyword = searchBar.Text;
+            personListView.BeginRefresh();
+            // Whitespace-only input restores the full list; otherwise the untrimmed keyword
+            // matches names case-insensitively into a new list, leaving persons unchanged.
+            if (!keyword.Trim().Equals(""))
+                personListView.ItemsSource =
+                    persons.FindAll(s => { return s.name.Contains(keyword, StringComparison.OrdinalIgnoreCase); });
+            else
+                personListView.ItemsSource = persons;
+            personListView.EndRefresh();
+        }
+
+        private void GoBack(object sender, EventArgs e) {
+            Navigation.PopAsync();
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using Plugin.Connectivity;
+using RemoteBusinessManager;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace DordeLin
+{
+    public partial class Expired7Page : ContentPage
+    {
+        private WebApiServices services;
+        private ExpiredProduct product;
+        ObservableCollection<ExpiredProduct> products = new ObservableCollection<ExpiredProduct>();
+        public Expired7Page()
+        {
+            InitializeComponent();
+        }
+
+        public Expired7Page(string ip)
+        {
+            InitializeComponent();
+
+            NavigationPage.SetHasNavigationBar(this, false);
+            services = new WebApiServices(ip);
+
+            productListView.ItemsSource = products;
+            productListView.ItemTapped += (object sender, ItemTappedEventArgs itemm) =>
+            {
+                var listView = (ListView)sender;
+                listView.SelectedItem = null;
+            };
+            // GetData runs on a pool thread, so the constructor returns before loading ends;
+            // collection adds are marshalled to the main thread inside it.
+            Task.Run(async () =>
+            {
+                await GetData();
+            });
+        }
+
+        private async Task GetData()
+        {
+            productListView.BeginRefresh();
+
+            await foreach (var item in services.GetExpired7())
+            {
+                // The item is parked in a field because AddPerson takes no arguments; awaiting
+                // each add keeps the field from being overwritten before it is read.
+                product = item;
+                await Device.InvokeOnMainThreadAsync(AddPerson);
+            }
+            productListView.EndRefresh();
+
+            // The picture is shown only when the stream yields nothing; it is never hidden again
+            // afterwards.
+            if (products.Count == 0)
+            {
+                img.IsVisible = true;
+            }
+        }
+
+        /// <summary>
+        /// Returns object only to fit the Func overload of InvokeOnMainThreadAsync; the value is
+        /// ignored.
+        /// </summary>
+        private object AddPerson()
+        {
+
+            products.Add(product);
+            return null;
+        }
+
+        void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            // While loading is still marked as refreshing, the filter is applied without ending
+            // that refresh, so the load's own EndRefresh closes it.
+            if (productListView.IsRefreshing)
+            {
+                var keyword = searchBar.Text;
+                if (!keyword.Trim().Equals(""))
+                {
+                    // The filtered query is lazy and is evaluated again by the list; items added
+                    // later appear in it only if they match.
+                    productListView.ItemsSource = (from s in products
+                                                   where s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)
+                                                   select s);
+                }
+                else
+                {
+                    productListView.ItemsSource = products;
+                }
+                return;
+            }
+            else
+            {
+                productListView.BeginRefresh();
+                var keyword = searchBar.Text;
+                if (!keyword.Trim().Equals(""))
+                {
+                    productListView.ItemsSource = (from s in products
+                                                   where s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)
+                                                   select s);
+                }
+                else
+                {
+                    productListView.ItemsSource = products;
+                }
+            }
+
+            productListView.EndRefresh();
+        }
+        private void GoBack(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        void ScrollTop(object sender, EventArgs e)
+        {
+            // Throws when the list is empty; it scrolls by the full list, not the filtered one.
+            productListView.ScrollTo(products[0], ScrollToPosition.Start, false);
+        }
+
+        void ScrollBottom(object sender, EventArgs e)
+        {
+            productListView.ScrollTo(products[products.Count - 1], ScrollToPosition.End, false);
+        }
+    }
+}

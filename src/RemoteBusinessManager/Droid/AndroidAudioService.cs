@@ -1,0 +1,29 @@
+using Android.Media;
+using Xamarin.Forms;
+using RemoteBusinessManager.Droid;
+using Xamarin.Essentials;
+
+[assembly: Dependency(typeof(AndroidAudioService))]
+namespace RemoteBusinessManager.Droid
+{
+    public class AndroidAudioService :IAudio
+    {
+        public AndroidAudioService()
+        {
+        }
+
+        public void PlayAudioFile(string fileName)
+        {
+            var player = new MediaPlayer();
+            // fileName is a path inside the app's assets; a missing asset throws.
+            var fd = Android.App.Application.Context.Assets.OpenFd(fileName);
+            // The handler is attached before Prepare, and Prepare runs synchronously, so playback
+            // begins as soon as preparation finishes.
+            player.Prepared += (s, e) => {
+                player.Start();
+            };
+            player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            player.Prepare();
+        }
+    }
+}
