@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Almohaseb3Mobile.Services;
 using Almohaseb3Mobile.Views;
 using Plugin.Connectivity;
 using RemoteBusinessManager;

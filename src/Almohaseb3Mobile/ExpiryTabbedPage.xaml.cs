@@ -1,3 +1,4 @@
+using DordeLin;
 using RemoteBusinessManager;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

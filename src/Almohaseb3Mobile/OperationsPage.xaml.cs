@@ -15,13 +15,10 @@ using RemoteBusinessManager.Models;
 using Almohaseb3Mobile.Models;
 using static Xamarin.Forms.Internals.Profile;
 using ZXing.Net.Mobile.Forms;
-using ZXing.Mobile;
 using ZXing;
-using Almohaseb3Mobile.Droid;
 using ZXing.Aztec.Internal;
 using ZXing.QrCode.Internal;
 using System.Net.Http;
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace Almohaseb3Mobile
 {

@@ -1,3 +1,4 @@
+using DordeLin;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

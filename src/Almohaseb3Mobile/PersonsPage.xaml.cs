@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Almohaseb3Mobile.Print;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using RemoteBusinessManager;

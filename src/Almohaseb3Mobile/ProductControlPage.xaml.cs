@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using DordeLin;
 using RemoteBusinessManager;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Android.Views;
 using RemoteBusinessManager;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

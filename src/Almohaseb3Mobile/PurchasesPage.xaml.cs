@@ -1,6 +1,8 @@
 using Acr.UserDialogs;
 using Almohaseb3Mobile.Models;
 using RemoteBusinessManager;
+using DordeLin;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -12,6 +14,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace Almohaseb3Mobile
 {

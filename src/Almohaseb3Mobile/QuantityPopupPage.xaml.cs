@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Android.Telephony;
-using Android.Graphics;
 namespace Almohaseb3Mobile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,3 +1,4 @@
+using Almohaseb3Mobile;
 namespace DordeLin {
 	
 	

@@ -1,4 +1,5 @@
 using Plugin.Connectivity;
+using Almohaseb3Mobile;
 using RemoteBusinessManager;
 using System;
 using System.Collections.ObjectModel;

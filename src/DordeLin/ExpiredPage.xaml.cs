@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Almohaseb3Mobile;
 using RemoteBusinessManager;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,3 +1,4 @@
+using Almohaseb3Mobile;
 using RemoteBusinessManager;
 using Rg.Plugins.Popup.Pages;
 using System;

@@ -1,5 +1,4 @@
 using Almohaseb3Mobile.Models;
-using Almohaseb3MobileXamarin.Views;
 using System.Collections.ObjectModel;
 
 namespace Almohaseb3Mobile.ViewModels

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace Almohaseb3Mobile.ViewModels
+{
+    public class BaseViewModel : INotifyPropertyChanged
+    {
+        bool isBusy;
+        public bool IsBusy
+        {
+            get => isBusy;
+            set => SetProperty(ref isBusy, value);
+        }
+
+        public ICommand LoadCommand { get; }
+
+        public BaseViewModel()
+        {
+            LoadCommand = new Command(OnLoadCommandExecute);
+        }
+
+        protected virtual void OnLoadCommandExecute()
+        {
+        }
+
+        protected bool SetProperty<T>(ref T backingStore, T value, [CallerMemberName] string propertyName = "")
+        {
+            if (EqualityComparer<T>.Default.Equals(backingStore, value))
+                return false;
+
+            backingStore = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            return true;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}

@@ -1,0 +1,7 @@
+namespace RemoteBusinessManager
+{
+    public interface IAudio
+    {
+        void PlayAudioFile(string fileName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace RemoteBusinessManager
+{
+    public interface ICameraScan
+    {
+        void Scan(Almohaseb3Mobile.OperationsPage opPage);
+    }
+}

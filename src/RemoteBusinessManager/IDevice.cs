@@ -1,0 +1,7 @@
+namespace RemoteBusinessManager
+{
+    public interface IDevice
+    {
+        string GetIdentifier();
+    }
+}

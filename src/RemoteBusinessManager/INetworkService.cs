@@ -1,0 +1,7 @@
+namespace RemoteBusinessManager
+{
+    public interface INetworkService
+    {
+        bool IsServerReachable(string address);
+    }
+}
