@@ -1516,8 +1516,7 @@ namespace Almohaseb3Mobile
         }
 
         /// <summary>
-        /// OpenPurchases is not wired to any button in the page's XAML. It loads the supplier list
-        /// before opening PurchasesPage, which receives no data directly.
+        /// Loads the supplier list before opening PurchasesPage, which receives no data directly.
         /// </summary>
         private async void OpenPurchases(object sender, EventArgs e)
         {

@@ -454,11 +454,9 @@ namespace Almohaseb3Mobile
                     bool isUpdated = await new WebApiServices().UpdateActivities();
                     if (isUpdated)
                     {
-                        // This uses ProductControlPage.index, whereas the other handlers on this
-                        // page use OperationsPage.Instance.index.
-                        if (WebApiServices.SERVER_ADDRESS != App.activityList[ProductControlPage.index]._IP)
+                        if (WebApiServices.SERVER_ADDRESS != App.activityList[OperationsPage.Instance.index]._IP)
                         {
-                            WebApiServices.SERVER_ADDRESS = App.activityList[ProductControlPage.index]._IP;
+                            WebApiServices.SERVER_ADDRESS = App.activityList[OperationsPage.Instance.index]._IP;
                             if (!isChecked)
                             {
                                 isChecked = true;
@@ -564,9 +562,9 @@ namespace Almohaseb3Mobile
                     bool isUpdated = await new WebApiServices().UpdateActivities();
                     if (isUpdated)
                     {
-                        if (WebApiServices.SERVER_ADDRESS != App.activityList[ProductControlPage.index]._IP)
+                        if (WebApiServices.SERVER_ADDRESS != App.activityList[OperationsPage.Instance.index]._IP)
                         {
-                            WebApiServices.SERVER_ADDRESS = App.activityList[ProductControlPage.index]._IP;
+                            WebApiServices.SERVER_ADDRESS = App.activityList[OperationsPage.Instance.index]._IP;
                             if (!isChecked)
                             {
                                 isChecked = true;
