@@ -10,27 +10,25 @@ using Xunit;
 
 namespace Almohaseb3Mobile.Tests
 {
-    [CollectionDefinition("shop")]
-    public class ShopCollection : ICollectionFixture<ShopFixture>
-    {
-    }
-
-    // Starts stubs/Server on a free 127.0.0.1 port with the tests' own data, points Firebase at
-    // it, and launches the app on the phone with a fresh storage folder for each test.
-    public sealed class ShopFixture : IDisposable
+    // Starts stubs/Server on a free 127.0.0.1 port with a test class's own data, points Firebase
+    // at it, and launches the app on the phone with a fresh storage folder for each test. Each
+    // test class has a fixture of its own that derives from this one and gives its data, where
+    // {A1} and {A2} stand for the addresses below.
+    public abstract class ShopFixture : IDisposable
     {
         readonly Process server;
+        readonly int port;
         readonly string folder = Path.Combine(Path.GetTempPath(), "almohaseb3-tests-" + Guid.NewGuid().ToString("N"));
         int launches;
 
-        public ShopFixture()
+        protected ShopFixture(string data)
         {
-            int port = FreePort();
+            port = FreePort();
             Address = "http://127.0.0.1:" + port;
             Address2 = "http://localhost:" + port;
             Directory.CreateDirectory(folder);
-            var data = Path.Combine(folder, "shop.json");
-            File.WriteAllText(data, Data.Replace("{A1}", Address).Replace("{A2}", Address2));
+            var dataFile = Path.Combine(folder, "shop.json");
+            File.WriteAllText(dataFile, data.Replace("{A1}", Address).Replace("{A2}", Address2));
             var bin = new DirectoryInfo(AppContext.BaseDirectory);
             var root = bin;
             while (!File.Exists(Path.Combine(root.FullName, "Almohaseb3Mobile.sln")))
@@ -40,7 +38,7 @@ namespace Almohaseb3Mobile.Tests
             // The server is built with the same configuration as the tests (bin/CONFIG/net10.0).
             var dll = Path.Combine(root.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var arg in new[] { dll, data, "--urls", Address })
+            foreach (var arg in new[] { dll, dataFile, "--urls", Address })
             {
                 start.ArgumentList.Add(arg);
             }
@@ -50,25 +48,17 @@ namespace Almohaseb3Mobile.Tests
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
             WaitForServer();
-            Environment.SetEnvironmentVariable("FIREBASE_DATABASE_EMULATOR_HOST", "127.0.0.1:" + port);
         }
 
         // The Domain records' addresses: ID 1 and ID 2 (both reach the same server).
         public string Address { get; }
         public string Address2 { get; }
 
-        // The tests' shop. {A1} and {A2} are the addresses above.
-        const string Data = """
-            {
-              "domain": { "-T1": { "ID": 1, "Url": "{A1}" }, "-T2": { "ID": 2, "Url": "{A2}" } },
-              "users": [ { "no": "1", "name": "أحمد", "password": "1234", "level": "0" } ]
-            }
-            """;
-
         // Starts the app afresh, as the phone does: a new storage folder holding products.txt
         // when given (the saved activities, as JSON), then MainActivity.
         public Handset Launch(string products = null)
         {
+            Environment.SetEnvironmentVariable("FIREBASE_DATABASE_EMULATOR_HOST", "127.0.0.1:" + port);
             var storage = Path.Combine(folder, "phone" + ++launches);
             Directory.CreateDirectory(storage);
             if (products != null)

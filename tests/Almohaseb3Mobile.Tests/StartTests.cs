@@ -3,12 +3,23 @@ using Xunit;
 namespace Almohaseb3Mobile.Tests
 {
     // Job 1 (Start) and the phone's first steps.
-    [Collection("shop")]
-    public class StartTests
+    public class StartShop : ShopFixture
     {
-        readonly ShopFixture shop;
+        public StartShop() : base("""
+            {
+              "domain": { "-T1": { "ID": 1, "Url": "{A1}" }, "-T2": { "ID": 2, "Url": "{A2}" } },
+              "users": [ { "no": "1", "name": "أحمد", "password": "1234", "level": "0" } ]
+            }
+            """)
+        {
+        }
+    }
 
-        public StartTests(ShopFixture shop)
+    public class StartTests : IClassFixture<StartShop>
+    {
+        readonly StartShop shop;
+
+        public StartTests(StartShop shop)
         {
             this.shop = shop;
         }
