@@ -361,6 +361,18 @@ namespace Android.Util
     }
 }
 
+namespace Android.Runtime
+{
+    public static class ResourceIdManager
+    {
+        // On Android this copies the library resource ids into the app's Resource class; the
+        // stand-in has no compiled resources, so there is nothing to copy.
+        public static void UpdateIdValues()
+        {
+        }
+    }
+}
+
 namespace Java.Lang
 {
     public class Object
