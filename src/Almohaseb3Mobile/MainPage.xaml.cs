@@ -84,7 +84,9 @@ namespace Almohaseb3Mobile
                                 // offline, not moved.
                                 if(WebApiServices.SERVER_ADDRESS!=App.activityList[itemm.ItemIndex]._IP)
                                 {
-                                    activityList[itemm.ItemIndex]._IP = App.activityList[itemm.ItemIndex]._IP;
+                                    // Both lists are the same collection; setting the item again
+                                    // redraws its card with the new address.
+                                    activityList[itemm.ItemIndex] = App.activityList[itemm.ItemIndex];
                                     // The new address also becomes the active server address, so
                                     // the next tap uses it.
                                     WebApiServices.SERVER_ADDRESS = activityList[itemm.ItemIndex]._IP;

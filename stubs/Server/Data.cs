@@ -1,6 +1,8 @@
 // Stand-in for the shop's accounting database: the JSON data file that stubs/Server serves,
 // loaded into memory. Every section may be missing (it is then empty). Field names are
 // case-insensitive. A date is "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", or a number of days from today.
+// ADDRESS/tunnel/NAME (as a Domain record's Url or a phone's saved address) stands for a gone
+// ngrok tunnel: every request under it answers ngrok's 404 "Tunnel NAME not found".
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;

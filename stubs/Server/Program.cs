@@ -76,6 +76,8 @@ app.MapGet("/Domain/.json", () => Reply(() => shop.Domain));
 app.MapGet("/Domain.json", () => Reply(() => shop.Domain));
 foreach (var path in new[] { "/api/test/TestService2", "/api/test/TestTrackService", "/RemoteBusiness/api/test/TestService" })
     app.MapGet(path, () => Results.Text("OK", "text/plain; charset=utf-8"));
+// A gone ngrok tunnel: every request under /tunnel/NAME answers ngrok's 404 body.
+app.Map("/tunnel/{name}/{**rest}", (string name) => Results.Text("Tunnel " + name + " not found", "text/plain; charset=utf-8", statusCode: 404));
 
 // ---------------- Profit
 app.MapGet("/api/profit/GetStartDate", () => Reply(() =>
