@@ -53,6 +53,9 @@ namespace Almohaseb3Mobile
             NavigationPage.SetHasNavigationBar(this, false);
 
             products = range;
+            // temp holds the unfiltered list from the first page on, so clearing a search restores
+            // it even when no further page loads.
+            temp = new ObservableCollection<Product>(range);
             productListView.ItemsSource = products;
 
          
@@ -79,8 +82,8 @@ namespace Almohaseb3Mobile
                         isRange = true;
                         Refresher.IsVisible = true;
                         Refresher.IsRunning = true;
-                        // While a search is active, scrolling to the end reloads the search from
-                        // index 0 instead of paging the full list.
+                        // While a search is active, scrolling to the end loads the search's
+                        // next page instead of paging the full list.
                         if (isByName)
                             await GetAvailableRangeByName(keyword);
                         else
@@ -239,9 +242,10 @@ namespace Almohaseb3Mobile
                     products = new ObservableCollection<Product>();
                     productListView.ItemsSource = products;
                 }
-                // Search results replace the whole list rather than being appended, and temp is
-                // left unchanged so the unfiltered list stays available.
-                products.Clear();
+                // A new search (index 0) replaces the whole list and its later pages are
+                // appended; temp is left unchanged so the unfiltered list stays available.
+                if (currentIndex == 0)
+                    products.Clear();
                 foreach (Product p in rangeList)
                     products.Add(p);
 
@@ -254,9 +258,6 @@ namespace Almohaseb3Mobile
         }
         async Task<bool> ExecuteGetAvailableRangeByName(String keyword)
         {
-            // Search always asks for the first page; scrolling during a search therefore reloads
-            // the same first page.
-            currentIndex = 0;
             rangeList = await services.GetAvailableRangeByName(keyword, currentIndex);
             if (rangeList == null)
             {
