@@ -70,7 +70,7 @@ namespace Almohaseb3Mobile
                 }
                 else
                 {
-                    if (currentProduct == null)
+                    if (currentProduct == null || currentProduct.Msg != null)
                     {
                         await DisplayAlert("تنبيه", "يرجى اختيار الصنف", "ok");
                         return;
@@ -540,8 +540,8 @@ namespace Almohaseb3Mobile
 
         /// <summary>
         /// Loads the product by barcode or by item number, passing "0" for the one not used. On any
-        /// failure currentProduct is left holding the error reply, which is not null, so the add
-        /// button will still see a product.
+        /// failure currentProduct is left holding the error reply, whose Msg the add and details
+        /// buttons check.
         /// </summary>
         private async Task GetProductDetails(string barcode, string itemNo)
         {
@@ -914,7 +914,7 @@ namespace Almohaseb3Mobile
 
         private async void ShowProductDetails(object sender, EventArgs e)
         {
-            if (currentProduct != null)
+            if (currentProduct != null && currentProduct.Msg == null)
             {
                 popupView = new ProductDetailsPopupPage(currentProduct);
                 await PopupNavigation.Instance.PushAsync(popupView);

@@ -94,6 +94,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element is VisualElement visual && !visual.IsPlatformEnabled)
             {
+                if (visual is ScrollView scroll)
+                {
+                    // As the renderer does, a requested scroll ends at once, so ScrollToAsync completes.
+                    scroll.ScrollToRequested += (s, e) => ((IScrollViewController)scroll).SendScrollFinished();
+                }
                 visual.IsPlatformEnabled = true;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
