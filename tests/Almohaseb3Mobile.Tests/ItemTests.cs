@@ -113,37 +113,6 @@ namespace Almohaseb3Mobile.Tests
         }
 
         [Fact]
-        public void Expiry_shows_three_tabs_each_with_its_batches_and_a_search()
-        {
-            using var phone = LogIn();
-            phone.Tap("مراقبة الأصناف");
-
-            var screen = phone.Tap("مراقبة الصلاحية");
-            Assert.Contains("tabs: [*منتهية الصلاحية*] [حوالي أسبوع] [حوالي شهر]", screen);
-            Assert.Contains("1. " + Day(-1) + " | أسبرين 100", phone.WaitFor("أسبرين 100"));
-            phone.Tap("حوالي أسبوع");
-            Assert.Contains(Day(7) + " | فيتامين د 5000", phone.WaitFor("فيتامين د 5000"));
-            phone.Tap("حوالي شهر");
-            phone.WaitFor("قطرة عين");
-            Assert.Equal(new[] { "1. " + Day(25) + " | قطرة عين" }, Rows(phone.Type("searchBar", "قطرة")));
-        }
-
-        [Fact]
-        public void Available_quantities_page_as_rows_show_search_by_name_and_clearing_restores()
-        {
-            using var phone = LogIn();
-            phone.Tap("مراقبة الأصناف");
-            var all = Available(Items);
-
-            var screen = phone.Tap("الكمية المتاحة");
-            Assert.Contains("== AvailableQuantityPage ==", screen);
-            Assert.Equal(20, Rows(screen).Length);
-            Assert.Equal(all, Rows(phone.WaitFor(all[^1])));
-            Assert.Equal(new[] { "1. فيتامين د 5000 | الكمية | العبوة | 11 | علبة" }, Rows(phone.Type("searchBar", "فيتامين")));
-            Assert.Equal(all, Rows(phone.Type("searchBar", "")));
-        }
-
-        [Fact]
         public void Typed_barcode_of_an_item_with_two_batches_asks_for_the_batch_then_shows_its_tracking()
         {
             using var phone = LogIn();
@@ -249,10 +218,11 @@ namespace Almohaseb3Mobile.Tests
             Assert.Equal(matching, Rows(phone.WaitFor(matching[^1])));
         }
 
-        // Rule: each page asks from the count of rows shown, for the whole list and for a search
-        // (whose later pages are added under the first).
+        // Job 17, and its rule: each page asks from the count of rows shown, for the whole list and
+        // for a search (whose later pages are added under the first); clearing the search restores
+        // the whole list.
         [Fact]
-        public void Available_quantities_ask_each_page_from_the_rows_shown()
+        public void Available_quantities_page_from_the_rows_shown_search_by_name_and_clearing_restores()
         {
             using var phone = LogIn();
             phone.Tap("مراقبة الأصناف");
@@ -266,17 +236,18 @@ namespace Almohaseb3Mobile.Tests
             Assert.Equal(plasters.Take(20), Rows(phone.Type("searchBar", "لاصق")));
             Assert.Equal(plasters, Rows(phone.Wait()));
             Assert.Equal(plasters, Rows(phone.Wait()));
+            Assert.Equal(all, Rows(phone.Type("searchBar", "")));
         }
 
-        // Rule: expired is before today; the other tabs run from today to 7 and to 30 days on,
-        // both ends included; batches with no stock are left out.
+        // Job 16, and its rule: expired is before today; the other tabs run from today to 7 and to
+        // 30 days on, both ends included; batches with no stock are left out.
         [Fact]
-        public void Expiry_tabs_hold_the_batches_of_their_windows()
+        public void Expiry_shows_three_tabs_with_the_batches_of_their_windows_and_a_search()
         {
             using var phone = LogIn();
             phone.Tap("مراقبة الأصناف");
 
-            phone.Tap("مراقبة الصلاحية");
+            Assert.Contains("tabs: [*منتهية الصلاحية*] [حوالي أسبوع] [حوالي شهر]", phone.Tap("مراقبة الصلاحية"));
             Assert.Equal(new[] { "1. " + Day(-1) + " | أسبرين 100" }, Rows(phone.WaitFor("أسبرين 100")));
             phone.Tap("حوالي أسبوع");
             var week = new[] { Day(0) + " | إيبوبروفين 400", Day(5) + " | بنادول 500 ملغ", Day(7) + " | فيتامين د 5000" };
@@ -284,6 +255,7 @@ namespace Almohaseb3Mobile.Tests
             phone.Tap("حوالي شهر");
             var month = week.Concat(new[] { Day(8) + " | زنك 50", Day(25) + " | قطرة عين", Day(30) + " | أوميغا 3" });
             Assert.Equal(Numbered(month), Rows(phone.WaitFor("أوميغا 3")));
+            Assert.Equal(new[] { "1. " + Day(25) + " | قطرة عين" }, Rows(phone.Type("searchBar", "قطرة")));
         }
 
         Handset LogIn()
