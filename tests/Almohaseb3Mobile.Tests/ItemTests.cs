@@ -85,7 +85,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Out_of_stock_lists_the_items_with_no_quantity_and_search_filters_them()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("مراقبة الأصناف");
 
             var screen = phone.Tap("نفاذ الكمية");
@@ -100,7 +100,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Order_limit_lists_the_items_at_or_below_their_limit_and_search_filters_them()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("مراقبة الأصناف");
 
             var screen = phone.Tap("حد الطلب");
@@ -115,7 +115,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Typed_barcode_of_an_item_with_two_batches_asks_for_the_batch_then_shows_its_tracking()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("تتبع الأصناف");
             phone.Answer("بحث يدوي");
             phone.Type("Barcode", ItemShop.Barcode(1));
@@ -136,7 +136,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Camera_scan_beeps_and_OperationsPage_opens_the_tracking_on_resume()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("تتبع الأصناف");
 
             Assert.Contains("== CameraActivity ==", phone.Answer("بحث بالكاميرا"));
@@ -155,7 +155,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Name_search_lists_the_matching_items_and_a_row_opens_its_tracking()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("تتبع الأصناف");
 
             Assert.Contains("== ProductNameTrackPage ==", phone.Answer("بحث بالاسم"));
@@ -173,7 +173,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Unknown_barcode_shows_the_alert_whether_typed_or_scanned()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("تتبع الأصناف");
             phone.Answer("بحث يدوي");
 
@@ -189,7 +189,7 @@ namespace Almohaseb3Mobile.Tests
             screen = phone.Scan("6221999");
             Assert.Contains("sound: beep.mp3 (played 1)", screen);
             Assert.Contains("alert: تنبيه: لايوجد بيانات لهذا المنتج [ok]", screen);
-            Assert.Contains("== صيدلية (OperationsPage) ==", phone.Answer("ok"));
+            Assert.Contains("== متجر (OperationsPage) ==", phone.Answer("ok"));
             phone.Tap("مراقبة الأصناف");
             screen = phone.Back();
             Assert.Contains("(OperationsPage)", screen);
@@ -201,7 +201,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Name_search_starts_at_three_letters_and_the_search_key_searches_with_fewer()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("تتبع الأصناف");
             phone.Answer("بحث بالاسم");
             var matching = Numbered(Items.Where(i => i.Name.Contains("شر")).Select(i => i.Name));
@@ -224,7 +224,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Available_quantities_page_from_the_rows_shown_search_by_name_and_clearing_restores()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("مراقبة الأصناف");
             var all = Available(Items);
             var plasters = Available(Items.Where(i => i.Name.StartsWith("لاصق")));
@@ -244,7 +244,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Expiry_shows_three_tabs_with_the_batches_of_their_windows_and_a_search()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("مراقبة الأصناف");
 
             Assert.Contains("tabs: [*منتهية الصلاحية*] [حوالي أسبوع] [حوالي شهر]", phone.Tap("مراقبة الصلاحية"));
@@ -256,18 +256,6 @@ namespace Almohaseb3Mobile.Tests
             var month = week.Concat(new[] { Day(8) + " | زنك 50", Day(25) + " | قطرة عين", Day(30) + " | أوميغا 3" });
             Assert.Equal(Numbered(month), Rows(phone.WaitFor("أوميغا 3")));
             Assert.Equal(new[] { "1. " + Day(25) + " | قطرة عين" }, Rows(phone.Type("searchBar", "قطرة")));
-        }
-
-        Handset LogIn()
-        {
-            var phone = shop.Launch("""[{"_Name":"صيدلية","_IP":"http://stale","Url":"https://shop.firebaseio.com","ID":1}]""");
-            phone.WaitFor("(MainPage)");
-            phone.Row(1);
-            phone.Pick("userPicker", "أحمد");
-            phone.Type("passLabel", "1234");
-            phone.Tap("دخول");
-            phone.WaitFor("(OperationsPage)");
-            return phone;
         }
 
         // The available-quantity rows of the items in stock, in the server's name order.

@@ -149,13 +149,7 @@ namespace Almohaseb3Mobile.Tests
         // Launches the app with the shop's activity, logs in and taps the purchases tile.
         Handset OpenPurchases()
         {
-            var phone = shop.Launch("[{\"_Name\":\"متجر\",\"_IP\":\"" + shop.Address + "\",\"Url\":\"shop\",\"ID\":1}]");
-            phone.WaitFor("(MainPage)");
-            phone.Row(1);
-            phone.Pick("userPicker", "أحمد");
-            phone.Type("passLabel", "1234");
-            phone.Tap("دخول");
-            phone.WaitFor("(OperationsPage)");
+            var phone = shop.LogIn();
             phone.Tap("المشتريات");
             phone.WaitFor("(PurchasesPage)");
             return phone;

@@ -63,19 +63,6 @@ namespace Almohaseb3Mobile.Tests
 
         static string Time(int hour) => DateTime.Today.AddHours(hour).ToString("t", new System.Globalization.CultureInfo("en-US"));
 
-        // Launches the app with the shop saved, logs in as أحمد and returns on OperationsPage.
-        Handset LogIn()
-        {
-            var phone = shop.Launch("[{\"_Name\":\"متجر\",\"_IP\":\"" + shop.Address + "\",\"Url\":\"shop\",\"ID\":1}]");
-            phone.WaitFor("(MainPage)");
-            phone.Row(1);
-            phone.Pick("userPicker", "أحمد");
-            phone.Type("passLabel", "1234");
-            phone.Tap("دخول");
-            phone.WaitFor("(OperationsPage)");
-            return phone;
-        }
-
         // DatesRangePage (أرباح / إيرادات) with one date, or a range when to is given.
         static string Profits(Handset phone, int from, int? to = null)
         {
@@ -137,7 +124,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Profits_of_one_day_list_the_day_with_its_totals()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("profButton");
 
             var screen = Profits(phone, -3);
@@ -153,7 +140,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void A_day_row_opens_the_product_profit_of_that_day()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("profButton");
             Profits(phone, -3);
 
@@ -168,7 +155,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Access_control_lists_the_log_of_the_date()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("accessButton");
             phone.Date("datePicker", Day(-3));
 
@@ -184,7 +171,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Item_movements_list_the_lines_and_their_sum()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Movements(phone, "PM", -3, null, null, "movAll");
 
@@ -198,7 +185,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Totals_per_account_group_the_customers_under_their_type()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Movements(phone, "TMD", -3, null, null, "movAll");
 
@@ -212,7 +199,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void General_totals_list_each_date_and_user_with_their_sums()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Movements(phone, "GMT", -1, null, null, "movAll");
 
@@ -226,7 +213,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Seller_treasuries_list_the_movements_and_their_sum()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Treasury(phone, -2, null, null);
 
@@ -241,7 +228,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Customer_balances_search_and_copy()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("customerButton");
             phone.Tap("حسابات الزبائن");
 
@@ -263,7 +250,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Customer_notes_list_name_and_note()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.WaitFor("(badge: 3)");
             phone.Tap("customerButton");
 
@@ -280,7 +267,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void A_message_goes_to_the_customer_by_WhatsApp_and_SMS()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("customerButton");
             phone.Tap("حسابات الزبائن");
             phone.WaitFor("4. خالص | سعاد مفتاح");
@@ -299,7 +286,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void The_range_switch_chooses_one_date_or_a_range()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("profButton");
 
             var screen = Profits(phone, -3, -1);
@@ -327,7 +314,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void The_user_filter_takes_every_user_or_the_one_picked()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Movements(phone, "GMT", -3, -2, null, "movAll");
             Assert.Contains(Day(-3).ToString("yyyy-MM-dd") + " | أحمد", screen);
@@ -353,7 +340,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void The_movement_types_are_all_or_the_chosen_codes()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
 
             var screen = Movements(phone, "TMD", -4, -1, null);
             Assert.Contains("alert: تنبيه: يرجى اختيار نوع الحركة", screen);
@@ -387,7 +374,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void WhatsApp_numbers_are_rewritten_to_plus_218()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("customerButton");
             phone.Tap("ملاحظات الزبائن:");
 
@@ -416,7 +403,7 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Empty_replies_show_their_toast()
         {
-            using var phone = LogIn();
+            using var phone = shop.LogIn();
             phone.Tap("profButton");
             var screen = Profits(phone, 0);
             Assert.Contains("toast:  لا يوجد بيانات لهذا التاريخ", screen);

@@ -68,6 +68,20 @@ namespace Almohaseb3Mobile.Tests
             return Handset.Start(storage);
         }
 
+        // Starts the app with one activity saved (ID 1 at Address), logs in as أحمد with password
+        // 1234 and returns on OperationsPage.
+        public Handset LogIn()
+        {
+            var phone = Launch("[{\"_Name\":\"متجر\",\"_IP\":\"" + Address + "\",\"Url\":\"shop\",\"ID\":1}]");
+            phone.WaitFor("(MainPage)");
+            phone.Row(1);
+            phone.Pick("userPicker", "أحمد");
+            phone.Type("passLabel", "1234");
+            phone.Tap("دخول");
+            phone.WaitFor("(OperationsPage)");
+            return phone;
+        }
+
         public void Dispose()
         {
             server.Kill(true);
