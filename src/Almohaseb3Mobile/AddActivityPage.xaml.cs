@@ -92,6 +92,12 @@ namespace Almohaseb3Mobile
                             // A non-numeric ID throws FormatException here, which the catch below
                             // shows as an alert.
                             var activity = activities.Where(a => a.Object.ID == Convert.ToInt32(ID.Text.Trim())).FirstOrDefault();
+                            if (activity == null)
+                            {
+                                // returnTask stays incomplete, so the user can correct the ID.
+                                await DisplayAlert("تنبيه", "لا يوجد نشاط بهذا الرقم", "ok");
+                                return;
+                            }
 
                             // The name and source come from the form, but the Url comes from the
                             // stored record.

@@ -48,8 +48,8 @@ namespace Almohaseb3Mobile {
                 this.productsList.Clear();
             }
             // Typing starts a search only once the trimmed text has more than two characters, e.g.
-            // "ab " does not but "abc" does.
-            if (searchBar.Text.Trim().Length > 2) {
+            // "ab " does not but "abc" does. A null text counts as empty.
+            if (searchBar.Text?.Trim().Length > 2) {
                 try {
                     if (Cts != null && !Cts.IsCancellationRequested) {
                         Cts.Cancel();
@@ -101,6 +101,7 @@ namespace Almohaseb3Mobile {
             bool isConnected = await App.IsConnected();
             if (isConnected == false) {
                 await DisplayAlert("تنبيه", App.errorMessage, "ok");
+                this.productsListView.IsRefreshing = false;
                 return;
             }
             else {
@@ -119,14 +120,18 @@ namespace Almohaseb3Mobile {
         }
         
         /// <summary>
-        /// Only the first item's Msg is inspected, and the checks run in a fixed order, so a
-        /// message matching several markers takes the earlier branch. Returns true only when no
-        /// marker matches.
+        /// Fetches the items named like name into productDetails. Only the first item's Msg is
+        /// inspected, and the checks run in a fixed order, so a message matching several markers
+        /// takes the earlier branch. Returns true when no marker matches: data, or no match.
         /// </summary>
         private async Task<bool> ExecuteGetProductByName(string name) {
+            this.productDetails = await new WebApiServices().GetProductsTrackByName(name);
             if (this.productDetails == null) {
                 await DisplayAlert("Network error", "حدث خطا اثناء الاتصال بالمنظومة", "ok");
                 return false;
+            }
+            else if (productDetails.Count == 0 || productDetails[0].Msg == null) {
+                return true;
             }
             else if (productDetails[0].Msg.Contains("Tunnel") && productDetails[0].Msg.Contains("not found")) {
                 bool done2 = await new WebApiServices().UpdateActivities();

@@ -72,7 +72,9 @@ namespace Almohaseb3Mobile
                 if (products != null)
                 {
                     currentIndex = products.IndexOf((Product)item.Item);
-                    if (currentIndex == (products.Count - 1))
+                    // isRange is set while a page is loading, so the last item appearing again
+                    // meanwhile does not ask for the same page twice.
+                    if (currentIndex == (products.Count - 1) && !isRange)
                     {
                         // The next page starts at Count, for example 20 items shown means a
                         // request from index 20. This index is also kept so clearing the search
@@ -115,6 +117,7 @@ namespace Almohaseb3Mobile
 
             if (!isConnected)
             {
+                isRange = false;
                 await DisplayAlert("تنبيه", App.errorMessage, "ok");
                 return;
             }
@@ -229,6 +232,7 @@ namespace Almohaseb3Mobile
 
             if (!isConnected)
             {
+                isRange = false;
                 await DisplayAlert("تنبيه", App.errorMessage, "ok");
                 return;
             }
@@ -327,8 +331,8 @@ namespace Almohaseb3Mobile
             productListView.BeginRefresh();
             currentIndex = 0;
             var text = searchBar.Text;
-            // searchBar.Text can be null when the bar is cleared, and Trim would then throw.
-            if (!text.Trim().Equals(""))
+            // searchBar.Text can be null when the bar is cleared; it counts as empty.
+            if (!string.IsNullOrWhiteSpace(text))
             {
                 isByName = true;
                 keyword = text;

@@ -47,7 +47,7 @@ namespace Almohaseb3Mobile
             };
 
             // Adds "all users" at index 0 of the caller's list, which keeps picker indexes aligned
-            // with ReportUsers; opening the popup again inserts another entry.
+            // with ReportUsers; the caller fetches that list anew before each popup.
             page.ReportUsers.Insert(0, new Person { Name = "كل المستخدمين", Person_No = "0" });
             foreach (Person person in page.ReportUsers)
             {

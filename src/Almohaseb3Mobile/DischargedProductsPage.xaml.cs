@@ -32,7 +32,7 @@ namespace Almohaseb3Mobile
           
             // Blank or whitespace-only text shows the full list; any other text is matched
             // untrimmed.
-            if (!keyword.Trim().Equals(""))
+            if (!string.IsNullOrWhiteSpace(keyword))
             {
                 // FindAll returns a new list, so products keeps every name and clearing the box
                 // restores them all.

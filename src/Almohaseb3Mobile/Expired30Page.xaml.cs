@@ -37,21 +37,32 @@ namespace Almohaseb3Mobile
             {
                 ((ListView)sender).SelectedItem = null;
             };
-            // Loading runs off the UI thread so the constructor returns immediately and the page
-            // can appear while items stream in.
-            Task.Run(async () => { await GetData(); });
+            // Loading is queued on the main thread so the constructor returns immediately and the
+            // page can appear while items stream in.
+            Device.BeginInvokeOnMainThread(async () => { await GetData(); });
         }
 
         async Task GetData()
         {
                 productListView.BeginRefresh();
-                await foreach (var p in services.GetExpired30())
+                try
                 {
-                    // The item is handed to AddPerson through this field because
-                    // InvokeOnMainThreadAsync takes a parameterless callback; awaiting it keeps
-                    // each add done before the field is overwritten.
-                    product = p;
-                    await Device.InvokeOnMainThreadAsync(AddPerson);
+                    await foreach (var p in services.GetExpired30())
+                    {
+                        // The item is handed to AddPerson through this field because
+                        // InvokeOnMainThreadAsync takes a parameterless callback; awaiting it keeps
+                        // each add done before the field is overwritten.
+                        product = p;
+                        await Device.InvokeOnMainThreadAsync(AddPerson);
+                    }
+                }
+                catch (Exception)
+                {
+                    // A failed load ends the refresh like an empty one, after saying so.
+                    var toast = new Acr.UserDialogs.ToastConfig("حدث خطأ أثناء الاتصال بالمنظومة");
+                    toast.SetDuration(800);
+                    toast.SetBackgroundColor(Color.FromHex("#800080"));
+                    Acr.UserDialogs.UserDialogs.Instance.Toast(toast);
                 }
                 productListView.EndRefresh();
                 // The picture is shown only when the whole stream finished with no items.
@@ -72,7 +83,7 @@ namespace Almohaseb3Mobile
             if (productListView.IsRefreshing)
             {
                 var keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                     productListView.ItemsSource = products.Where(s => s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase));
                 else
                     productListView.ItemsSource = products;
@@ -81,7 +92,7 @@ namespace Almohaseb3Mobile
             {
                 productListView.BeginRefresh();
                 var keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                     productListView.ItemsSource = products.Where(s => s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase));
                 else
                     productListView.ItemsSource = products;

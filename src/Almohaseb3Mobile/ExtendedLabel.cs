@@ -16,11 +16,14 @@ namespace Almohaseb3Mobile
                 lock (this)
                 {
                     click += value;
-                    // Each added handler brings its own recognizer, and each recognizer raises
-                    // every handler in click.
-                    var tapped = new TapGestureRecognizer();
-                    tapped.Tapped += (s,e) => click?.Invoke(s, e);
-                    GestureRecognizers.Add(tapped);
+                    // The first handler brings the one recognizer, which raises every handler in
+                    // click.
+                    if (click?.GetInvocationList().Length == 1)
+                    {
+                        var tapped = new TapGestureRecognizer();
+                        tapped.Tapped += (s,e) => click?.Invoke(s, e);
+                        GestureRecognizers.Add(tapped);
+                    }
                 }
             }
             remove
@@ -28,9 +31,11 @@ namespace Almohaseb3Mobile
                 lock (this)
                 {
                     click -= value;
-                    // Removes every recognizer, so handlers still subscribed then fire only
-                    // through DoClick.
-                    GestureRecognizers.Clear();
+                    // The recognizer goes with the last handler.
+                    if (click == null)
+                    {
+                        GestureRecognizers.Clear();
+                    }
                 }
             }
         }

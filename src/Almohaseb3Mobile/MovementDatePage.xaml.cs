@@ -1,10 +1,13 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Contracts;
 using RemoteBusinessManager;
+using RemoteBusinessManager.Models;
 
 
 #pragma warning disable 0618
@@ -150,7 +153,9 @@ namespace Almohaseb3Mobile
                         }
                         else
                         {
-                            await Navigation.PushAsync(new MovementDetailsPage());
+                            // The details page lists MovementModel rows: each movement's date, type
+                            // and paid amount.
+                            await Navigation.PushAsync(new MovementDetailsPage(new ObservableCollection<MovementModel>(movements.Select(m => new MovementModel { Date = m.Date_paid, AccountName = m.Type_Payment, Paid = m.TotalPaid }))));
 
                         }
                     }
@@ -180,6 +185,39 @@ namespace Almohaseb3Mobile
                             errorToast.SetDuration(3000);
                             errorToast.SetBackgroundColor(System.Drawing.Color.FromArgb(0x03, 0x9b, 0xe5));
                             UserDialogs.Instance.Toast(errorToast);
+                        }
+                        else if (movements[0].Msg != null && movements[0].Msg.Contains("Tunnel") && movements[0].Msg.Contains("not found"))
+                        {
+                            var question = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
+
+                            if (question)
+                            {
+                                var response = await services.UpdateActivities();
+                                if (response)
+                                {
+                                    if (WebApiServices.SERVER_ADDRESS != App.activityList[index]._IP)
+                                    {
+                                        place._IP = App.activityList[index]._IP;
+                                        WebApiServices.SERVER_ADDRESS = place._IP;
+                                        ToastConfig success = new ToastConfig("تم تحديث البيانات");
+                                        success.SetDuration(1500);
+                                        success.SetBackgroundColor(System.Drawing.Color.FromArgb(0x03, 0x9b, 0xe5));
+                                        UserDialogs.Instance.Toast(success);
+                                    }
+                                    else
+                                    {
+                                        await DisplayAlert("تنبيه", "المنظومة غير متصلة حاليا. \n حاول لاحقا", "ok");
+                                    }
+                                }
+                                else
+                                {
+                                    await DisplayAlert("خطأ", "حدث خطأ أثناء التحديث", "ok");
+                                }
+                            }
+                        }
+                        else
+                        {
+                            await Navigation.PushAsync(new MovementDetailsPage(new ObservableCollection<MovementModel>(movements.Select(m => new MovementModel { Date = m.Date_paid, AccountName = m.Type_Payment, Paid = m.TotalPaid }))));
                         }
                     }
                     else

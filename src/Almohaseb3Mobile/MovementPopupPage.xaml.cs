@@ -26,7 +26,8 @@ namespace Almohaseb3Mobile
             // Clearing the selection on each tap keeps rows from staying highlighted.
             pfListView.ItemTapped += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
 
-            float v = 0, p = 0;
+            // Money is summed as decimal, so amounts with cents add up exactly.
+            decimal v = 0, p = 0;
             foreach (var item in details)
             {
                 // Blank or whitespace-only entries are skipped rather than parsed; a null Value
@@ -37,12 +38,12 @@ namespace Almohaseb3Mobile
 
                     // Parsed with the current culture; non-numeric text throws out of the
                     // constructor.
-                    v += float.Parse(item.Value);
+                    v += decimal.Parse(item.Value);
                 }
                 if (!item.Paid.Trim().Equals(""))
                 {
 
-                    p += float.Parse(item.Paid);
+                    p += decimal.Parse(item.Paid);
                 }
             }
 

@@ -290,8 +290,14 @@ namespace Almohaseb3Mobile
                 }
             }
 
-            //success
-            return true;
+            // Any other text that is not a date, such as a route-not-found reply, is a failure.
+            if (DateTime.TryParse(startDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+            {
+                //success
+                return true;
+            }
+            await DisplayAlert("Network error", "حدث خطا اثناء الاتصال بالمنظومة", "ok");
+            return false;
         }
 
         /// <summary>
@@ -1153,7 +1159,7 @@ namespace Almohaseb3Mobile
 
         /// <summary>
         /// Opens the customer notes page. It fetches again only if the background load returned
-        /// nothing or ended on a status Msg, otherwise it reuses the cached list. Clearing
+        /// nothing, an empty list or a status Msg, otherwise it reuses the cached list. Clearing
         /// isInitializing first makes failures visible and turns on the tunnel recovery.
         /// </summary>
         public async Task PrepareGetPersonsNotes()
@@ -1181,7 +1187,7 @@ namespace Almohaseb3Mobile
                     }
                 }
             }
-            else if (personsAlarms[0].Msg != "")
+            else if (personsAlarms.Count == 0 || personsAlarms[0].Msg != "")
             {
                 isInitializing = false;
                 using (UserDialogs.Instance.Loading("يرجى الانتظار...", null, null, true, MaskType.Black))

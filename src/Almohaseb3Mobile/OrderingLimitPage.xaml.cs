@@ -32,7 +32,7 @@ namespace Almohaseb3Mobile
             productsListView.BeginRefresh();
             var keyword = searchBar.Text;
             // A blank or whitespace-only keyword shows the full list.
-            if (!keyword.Trim().Equals(""))
+            if (!string.IsNullOrWhiteSpace(keyword))
             {
 
 

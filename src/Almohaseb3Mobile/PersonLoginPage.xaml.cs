@@ -61,7 +61,7 @@ namespace Almohaseb3Mobile {
             personListView.BeginRefresh();
             // Whitespace-only input restores the full list; otherwise the untrimmed keyword
             // matches names case-insensitively into a new list, leaving persons unchanged.
-            if (!keyword.Trim().Equals(""))
+            if (!string.IsNullOrWhiteSpace(keyword))
                 personListView.ItemsSource =
                     persons.FindAll(s => { return s.name.Contains(keyword, StringComparison.OrdinalIgnoreCase); });
             else

@@ -37,7 +37,7 @@ namespace Almohaseb3Mobile
             {
                 string keyword = searchBar.Text;
                 // Whitespace-only text shows the full list.
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                 {
                     // DO SEARCH
                     personsListView.ItemsSource = persons.Where(s => {
@@ -56,7 +56,7 @@ namespace Almohaseb3Mobile
             {
                 personsListView.BeginRefresh();
                 string keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                 {
                     // DO SEARCH
                     personsListView.ItemsSource = persons.Where(s => {
@@ -114,6 +114,11 @@ namespace Almohaseb3Mobile
         private void SendByWhatsApp(Object sender, EventArgs e)
         {
             Person person = (Person)((Button)sender).BindingContext;
+            // A customer with no number has nothing to rewrite or open.
+            if (string.IsNullOrEmpty(person.Phone))
+            {
+                return;
+            }
             // Rewrites person.Phone in place into the +218 international form before opening
             // WhatsApp, so the entry keeps that form afterwards. A later tap finds "+218" and
             // sends it unchanged, and SMS also gets the rewritten number.

@@ -40,9 +40,9 @@ namespace Almohaseb3Mobile
                 Clipboard.SetTextAsync(person.balance);
                 DisplayAlert(" تنبيه", "  تم نسخ القيمة " + person.balance + " إلى الحافظة ","ok");
             };
-            // Loading runs off the UI thread so the constructor returns at once; rows appear as
-            // each person arrives from the service.
-            Task.Run(async () => { await GetData().ConfigureAwait(false); });
+            // Loading is queued on the main thread so the constructor returns at once; rows appear
+            // as each person arrives from the service.
+            Device.BeginInvokeOnMainThread(async () => { await GetData(); });
         }
 
         private void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e)
@@ -55,7 +55,7 @@ namespace Almohaseb3Mobile
                 string keyword = searchBar.Text;
                 // A blank or whitespace-only query restores the live collection; a filtered result
                 // is a one-off query, so people added later appear only on the next keystroke.
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                     personsListView.ItemsSource = persons.Where((s)=>s.name.Contains(keyword,StringComparison.OrdinalIgnoreCase)==true);
                 else personsListView.ItemsSource = persons;
             }
@@ -63,7 +63,7 @@ namespace Almohaseb3Mobile
             {
                 personsListView.BeginRefresh();
                 string keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                     personsListView.ItemsSource = persons.Where((s)=>s.name.Contains(keyword,StringComparison.OrdinalIgnoreCase)==true);
                 else personsListView.ItemsSource = persons;
                 personsListView.EndRefresh();
@@ -73,16 +73,25 @@ namespace Almohaseb3Mobile
         private async Task GetData()
         {
             personsListView.BeginRefresh();
-            await foreach (var p in services.GetPersons())
+            try
             {
-                // The shared field hands the current item to AddPerson; awaiting the main-thread
-                // add before the next item keeps it from being overwritten before it is read.
-                person = p;
-                await Device.InvokeOnMainThreadAsync(AddPerson);
+                await foreach (var p in services.GetPersons())
+                {
+                    // The shared field hands the current item to AddPerson; awaiting the main-thread
+                    // add before the next item keeps it from being overwritten before it is read.
+                    person = p;
+                    await Device.InvokeOnMainThreadAsync(AddPerson);
+                }
+            }
+            catch (Exception)
+            {
+                var toast = new Acr.UserDialogs.ToastConfig("حدث خطأ أثناء الاتصال بالمنظومة");
+                toast.SetDuration(800);
+                toast.SetBackgroundColor(Color.FromHex("#800080"));
+                Acr.UserDialogs.UserDialogs.Instance.Toast(toast);
             }
 
-            // Refreshing stops only after the whole stream has been read; a failing stream leaves
-            // the indicator running.
+            // Refreshing stops once the whole stream has been read or has failed.
             Device.BeginInvokeOnMainThread(() => { personsListView.EndRefresh(); });
         }
 

@@ -259,6 +259,14 @@ namespace Almohaseb3Mobile
                     "حدث خطا اثناء الاتصال بالمنظومة", "ok");
                 return false;
             }
+            if (productsRange.Count == 0)
+            {
+                ToastConfig toastConfig = new ToastConfig("لا يوجد بيانات حاليا");
+                toastConfig.SetDuration(1500);
+                toastConfig.SetBackgroundColor(System.Drawing.Color.FromArgb(3, 155, 229));
+                UserDialogs.Instance.Toast(toastConfig);
+                return false;
+            }
             // A non-null Msg on the first element marks the whole result as an error reply. A null
             // Msg means the collection holds real product rows.
             if (productsRange[0].Msg != null)

@@ -53,6 +53,8 @@ namespace Almohaseb3Mobile
                 // Picker positions match list positions, so SelectedIndex can index products
                 // directly.
                 PickerDate.ItemsSource = datesList;
+                // Picking a date shows its batch even when the popup is closed without a choice.
+                PickerDate.SelectedIndexChanged += PickerDate_SelectedIndexChanged;
                 popupView = new ProductDatesPopupPage(this, products);
                 Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popupView);
             }
@@ -80,8 +82,7 @@ namespace Almohaseb3Mobile
             quantityReturn.Text = products[index].ReturnedQuantity;
             DetailsListView.ItemsSource = products[index].DetailsList;
             InvoiceListView.ItemsSource = products[index].InvoiceList;
-            // Removing before adding keeps exactly one handler however often ShowData runs. Until
-            // ShowData has run once, picker changes do not refresh the page.
+            // Removing before adding keeps exactly one handler however often ShowData runs.
             PickerDate.SelectedIndexChanged -= PickerDate_SelectedIndexChanged;
             PickerDate.SelectedIndexChanged += PickerDate_SelectedIndexChanged;
         }

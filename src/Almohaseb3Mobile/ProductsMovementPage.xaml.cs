@@ -30,12 +30,13 @@ namespace Almohaseb3Mobile
 
             ProductListView.ItemsSource = movements;
 
-            float total = 0;
+            // Money is summed as decimal, so amounts with cents add up exactly.
+            decimal total = 0;
             foreach (var movement in movements)
             {
-                // float.Parse uses the device's current culture and throws on null or non-numeric
+                // decimal.Parse uses the app's en-US culture and throws on null or non-numeric
                 // TotalValue, so one bad row stops the page from opening.
-                total += float.Parse(movement.TotalValue);
+                total += decimal.Parse(movement.TotalValue);
             }
 
             TotalValues.Text = total.ToString();

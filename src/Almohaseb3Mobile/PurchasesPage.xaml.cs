@@ -75,22 +75,22 @@ namespace Almohaseb3Mobile
                         await DisplayAlert("تنبيه", "يرجى اختيار الصنف", "ok");
                         return;
                     }
-                    else if (BuyPrice.Text == null || BuyPrice.Text.Trim() == "" || float.Parse(BuyPrice.Text.Trim()) < 0)
+                    else if (BuyPrice.Text == null || BuyPrice.Text.Trim() == "" || !float.TryParse(BuyPrice.Text.Trim(), out float buyPrice) || buyPrice < 0)
                     {
                         await DisplayAlert("تنبيه", "يرجى ادخال سعر الشراء", "ok");
                         return;
                     }
-                    else if (WholesalePrice.Text == null || WholesalePrice.Text.Trim() == "" || float.Parse(WholesalePrice.Text.Trim()) < 0)
+                    else if (WholesalePrice.Text == null || WholesalePrice.Text.Trim() == "" || !float.TryParse(WholesalePrice.Text.Trim(), out float wholesalePrice) || wholesalePrice < 0)
                     {
                         await DisplayAlert("تنبيه", "يرجى ادخال سعر الجملة", "ok");
                         return;
                     }
-                    else if (PeoplePrice.Text == null || PeoplePrice.Text.Trim() == "" || float.Parse(PeoplePrice.Text.Trim()) < 0)
+                    else if (PeoplePrice.Text == null || PeoplePrice.Text.Trim() == "" || !float.TryParse(PeoplePrice.Text.Trim(), out float peoplePrice) || peoplePrice < 0)
                     {
                         await DisplayAlert("تنبيه", "يرجى ادخال سعر الجمهور", "ok");
                         return;
                     }
-                    else if (AddedQuantity.Text == null || AddedQuantity.Text.Trim() == "" || float.Parse(AddedQuantity.Text.Trim()) <= 0)
+                    else if (AddedQuantity.Text == null || AddedQuantity.Text.Trim() == "" || !float.TryParse(AddedQuantity.Text.Trim(), out float addedQuantity) || addedQuantity <= 0)
                     {
                         await DisplayAlert("تنبيه", "يرجى ادخال الكمية المراد اضافتها ", "ok");
                         return;
@@ -444,6 +444,8 @@ namespace Almohaseb3Mobile
             }
             else if (rangeList.Count == 0)
             {
+                // No match: the last keyword's products go.
+                productNames?.Clear();
                 return false;
             }
             else if (rangeList[0].Msg != null)
@@ -666,16 +668,17 @@ namespace Almohaseb3Mobile
 
         /// <summary>
         /// Typing clears the picked supplier and the invoice list. The filter is a case-sensitive
-        /// Contains on the untrimmed text. Blank text shows the full shared list, not
-        /// SuppliersTemp.
+        /// Contains on the trimmed text, as the add button compares trimmed names. Blank text shows
+        /// the full shared list, not SuppliersTemp.
         /// </summary>
         private void Supplier_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (SupplierText.Text != null && SupplierText.Text.Trim() != "")
             {
                 SupplierListView.SelectedItem = null;
-                SuppliersTemp = new ObservableCollection<Supplier>(OperationsPage.Instance.Suppliers.Where(x => x.Name.Contains(e.NewTextValue)).ToList());
+                SuppliersTemp = new ObservableCollection<Supplier>(OperationsPage.Instance.Suppliers.Where(x => x.Name.Contains(e.NewTextValue.Trim())).ToList());
                 SupplierListView.ItemsSource = SuppliersTemp;
+                InvoiceNumberListView.SelectedItem = null;
                 InvoiceNumberListView.ItemsSource = null;
             }
             else
@@ -700,6 +703,9 @@ namespace Almohaseb3Mobile
                 else
                 {
                     Supplier supplier = (Supplier)e.Item;
+                    // The last supplier's invoices go first, so none of them is sent under this one.
+                    InvoiceNumberListView.SelectedItem = null;
+                    InvoiceNumberListView.ItemsSource = null;
                     bool result = await ExecuteGetSupplierInvoices(supplier.PersonNo);
                     if (result)
                     {

@@ -29,12 +29,13 @@ namespace Almohaseb3Mobile
             }
             ProductListView.ItemsSource = movements;
 
-            float sum = 0;
+            // Money is summed as decimal, so amounts with cents add up exactly.
+            decimal sum = 0;
             foreach (var item in movements)
             {
-                // float.Parse follows the device culture and throws on a null or non-numeric
+                // decimal.Parse follows the app's en-US culture and throws on a null or non-numeric
                 // TotalPaid, aborting page construction.
-                sum += float.Parse(item.TotalPaid);
+                sum += decimal.Parse(item.TotalPaid);
 
             }
             // An empty list shows 0.

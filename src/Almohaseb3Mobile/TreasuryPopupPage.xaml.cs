@@ -14,7 +14,7 @@ namespace Almohaseb3Mobile
 		{
 			InitializeComponent();
 			// Adds an "all users" entry with Person_No "0" at index 0 of the shared ReportUsers
-			// list, so picker indexes line up with that list; each new popup inserts another copy.
+			// list, so picker indexes line up with that list; it is fetched anew before each popup.
 			OperationsPage.Instance.ReportUsers.Insert(0, new RemoteBusinessManager.Person
 			{
 				Name = "كل المستخدمين",

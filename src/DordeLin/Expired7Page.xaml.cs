@@ -32,9 +32,9 @@ namespace DordeLin
                 var listView = (ListView)sender;
                 listView.SelectedItem = null;
             };
-            // GetData runs on a pool thread, so the constructor returns before loading ends;
-            // collection adds are marshalled to the main thread inside it.
-            Task.Run(async () =>
+            // GetData is queued on the main thread, so the constructor returns before loading
+            // starts and the list is only touched from that thread.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await GetData();
             });
@@ -44,12 +44,23 @@ namespace DordeLin
         {
             productListView.BeginRefresh();
 
-            await foreach (var item in services.GetExpired7())
+            try
             {
-                // The item is parked in a field because AddPerson takes no arguments; awaiting
-                // each add keeps the field from being overwritten before it is read.
-                product = item;
-                await Device.InvokeOnMainThreadAsync(AddPerson);
+                await foreach (var item in services.GetExpired7())
+                {
+                    // The item is parked in a field because AddPerson takes no arguments; awaiting
+                    // each add keeps the field from being overwritten before it is read.
+                    product = item;
+                    await Device.InvokeOnMainThreadAsync(AddPerson);
+                }
+            }
+            catch (Exception)
+            {
+                // A failed load ends the refresh like an empty one, after saying so.
+                var toast = new Acr.UserDialogs.ToastConfig("حدث خطأ أثناء الاتصال بالمنظومة");
+                toast.SetDuration(800);
+                toast.SetBackgroundColor(Color.FromHex("#800080"));
+                Acr.UserDialogs.UserDialogs.Instance.Toast(toast);
             }
             productListView.EndRefresh();
 
@@ -79,7 +90,7 @@ namespace DordeLin
             if (productListView.IsRefreshing)
             {
                 var keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                 {
                     // The filtered query is lazy and is evaluated again by the list; items added
                     // later appear in it only if they match.
@@ -97,7 +108,7 @@ namespace DordeLin
             {
                 productListView.BeginRefresh();
                 var keyword = searchBar.Text;
-                if (!keyword.Trim().Equals(""))
+                if (!string.IsNullOrWhiteSpace(keyword))
                 {
                     productListView.ItemsSource = (from s in products
                                                    where s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)
@@ -118,12 +129,17 @@ namespace DordeLin
 
         void ScrollTop(object sender, EventArgs e)
         {
-            // Throws when the list is empty; it scrolls by the full list, not the filtered one.
+            // ScrollTo needs an existing item, so an empty list is skipped; it scrolls by the full
+            // list, not the filtered one.
+            if (products.Count == 0)
+                return;
             productListView.ScrollTo(products[0], ScrollToPosition.Start, false);
         }
 
         void ScrollBottom(object sender, EventArgs e)
         {
+            if (products.Count == 0)
+                return;
             productListView.ScrollTo(products[products.Count - 1], ScrollToPosition.End, false);
         }
     }

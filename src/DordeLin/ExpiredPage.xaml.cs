@@ -30,20 +30,31 @@ namespace DordeLin
 		    {
 			    ((ListView)sender).SelectedItem = null;
 		    };
-		    // Runs on a worker thread, so GetData starts off the UI thread; only the list
-		    // additions are sent back to the main thread.
-		    Task.Run(async () => { await GetData(); });
+		    // Queued on the main thread, so the constructor returns first and GetData only
+		    // touches the list from that thread.
+		    Device.BeginInvokeOnMainThread(async () => { await GetData(); });
 	    }
 
 	    async Task GetData()
 	    {
 		    productListView.BeginRefresh();
-		    await foreach (var p in services.GetExpired())
+		    try
 		    {
-			    // AddPerson reads this field, so it must be set before each main-thread call.
-			    // Awaiting that call keeps the next item from overwriting it first.
-			    product = p;
-			    await Device.InvokeOnMainThreadAsync(AddPerson);
+			    await foreach (var p in services.GetExpired())
+			    {
+				    // AddPerson reads this field, so it must be set before each main-thread call.
+				    // Awaiting that call keeps the next item from overwriting it first.
+				    product = p;
+				    await Device.InvokeOnMainThreadAsync(AddPerson);
+			    }
+		    }
+		    catch (Exception)
+		    {
+			    // A failed load ends the refresh like an empty one, after saying so.
+			    var toast = new Acr.UserDialogs.ToastConfig("حدث خطأ أثناء الاتصال بالمنظومة");
+			    toast.SetDuration(800);
+			    toast.SetBackgroundColor(Color.FromHex("#800080"));
+			    Acr.UserDialogs.UserDialogs.Instance.Toast(toast);
 		    }
 		    productListView.EndRefresh();
 		    if (products.Count == 0)
@@ -64,7 +75,7 @@ namespace DordeLin
 		    if (productListView.IsRefreshing)
 		    {
 			    String keyword = searchBar.Text;
-			    if (!keyword.Trim().Equals(""))
+			    if (!string.IsNullOrWhiteSpace(keyword))
 				    productListView.ItemsSource = products.Where(s => s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase));
 			    else
 				    productListView.ItemsSource = products;
@@ -73,7 +84,7 @@ namespace DordeLin
 
 		    productListView.BeginRefresh();
 		    String keyword2 = searchBar.Text;
-		    if (!keyword2.Trim().Equals(""))
+		    if (!string.IsNullOrWhiteSpace(keyword2))
 			    productListView.ItemsSource = products.Where(s => s.Name.Contains(keyword2, StringComparison.OrdinalIgnoreCase));
 		    else
 			    productListView.ItemsSource = products;
@@ -88,12 +99,16 @@ namespace DordeLin
 
 	    private void ScrollTop(object sender, EventArgs e)
 	    {
-		    // Throws when products is empty.
+		    // ScrollTo needs an existing item, so an empty list is skipped.
+		    if (products.Count == 0)
+			    return;
 		    productListView.ScrollTo(products[0], ScrollToPosition.Start, false);
 	    }
 
 	    private void ScrollBottom(object sender, EventArgs e)
 	    {
+		    if (products.Count == 0)
+			    return;
 		    productListView.ScrollTo(products[products.Count-1], ScrollToPosition.End, false);
 	    }
     }

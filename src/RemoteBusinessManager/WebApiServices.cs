@@ -110,9 +110,9 @@ namespace RemoteBusinessManager
             {
                 ObservableCollection<Product> products = new ObservableCollection<Product>();
 
-                // keyword is appended as a raw path segment. A "/" or "?" inside it would change
-                // the route.
-                Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/purchases/GetProductsNames/" + keyword);
+                // keyword is escaped into one path segment, so a "/" or "?" inside it stays part
+                // of the keyword.
+                Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/purchases/GetProductsNames/" + Uri.EscapeDataString(keyword));
                 HttpResponseMessage response;
 
                 // Timeout.InfiniteTimeSpan means this request never times out on its own. The
@@ -817,7 +817,7 @@ namespace RemoteBusinessManager
 
                 string restr = await response.Content.ReadAsStringAsync();
 
-                if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed"))
+                if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
                     products = new ObservableCollection<Product>();
@@ -967,7 +967,7 @@ namespace RemoteBusinessManager
 
                 string restr = await response.Content.ReadAsStringAsync();
 
-                if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed"))
+                if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
                     product = new Product(restr);
@@ -1019,7 +1019,7 @@ namespace RemoteBusinessManager
 
                 string restr = await response.Content.ReadAsStringAsync();
 
-                if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed"))
+                if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
                     product = new List<Product>();
@@ -1162,8 +1162,8 @@ namespace RemoteBusinessManager
                 ObservableCollection<Product> products = new ObservableCollection<Product>();
 
                 // index is appended as the last path segment and chooses which range of results to
-                // fetch. keyword goes in as a raw segment, as in GetProductsName.
-                Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/quantity/GetAvailableQuantityByName/" + keyword + "/" + index.ToString());
+                // fetch. keyword goes in as one escaped segment, as in GetProductsName.
+                Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/quantity/GetAvailableQuantityByName/" + Uri.EscapeDataString(keyword) + "/" + index.ToString());
                 HttpResponseMessage response;
 
                 // There is no timeout, and the Cts set above is not passed in, so this request can

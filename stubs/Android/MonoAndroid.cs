@@ -182,16 +182,31 @@ namespace Android.Content.Res
 
     public class AssetFileDescriptor
     {
+        bool closed;
+
         public AssetFileDescriptor(Java.IO.FileDescriptor fd, long startOffset, long length)
         {
             FileDescriptor = fd;
             StartOffset = startOffset;
             Length = length;
+            Open++;
         }
+
+        // The descriptors opened and not closed yet, which the phone shows.
+        public static int Open { get; private set; }
 
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset { get; }
         public long Length { get; }
+
+        public void Close()
+        {
+            if (!closed)
+            {
+                closed = true;
+                Open--;
+            }
+        }
     }
 }
 
@@ -204,15 +219,24 @@ namespace Android.OS
 
 namespace Android.Media
 {
-    // Plays nothing aloud: it checks the source can be read, and the phone shows what was played.
+    // Plays nothing aloud: it checks the source can be read, and the phone shows what was played
+    // and the players not released yet. A sound completes at once after it starts.
     public class MediaPlayer
     {
         Java.IO.FileDescriptor source;
+        bool released;
+
+        public MediaPlayer()
+        {
+            Held++;
+        }
 
         public static string LastPlayed { get; private set; }
         public static int PlayCount { get; private set; }
+        public static int Held { get; private set; }
 
         public event EventHandler Prepared;
+        public event EventHandler Completion;
 
         public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length)
         {
@@ -231,6 +255,16 @@ namespace Android.Media
         {
             LastPlayed = Path.GetFileName(source.Path);
             PlayCount++;
+            Looper.MainLooper.Post(() => Completion?.Invoke(this, EventArgs.Empty));
+        }
+
+        public void Release()
+        {
+            if (!released)
+            {
+                released = true;
+                Held--;
+            }
         }
     }
 }

@@ -12,6 +12,7 @@ using System.Threading;
 using Acr.UserDialogs;
 using Android.App;
 using Android.Gms.Vision;
+using Android.Content.Res;
 using Android.Media;
 using Android.OS;
 using Rg.Plugins.Popup.Pages;
@@ -534,7 +535,8 @@ namespace Phone
             }
             if (MediaPlayer.PlayCount > 0)
             {
-                screen.AppendLine("sound: " + MediaPlayer.LastPlayed + " (played " + MediaPlayer.PlayCount + ")");
+                screen.AppendLine("sound: " + MediaPlayer.LastPlayed + " (played " + MediaPlayer.PlayCount + ")"
+                    + (MediaPlayer.Held + AssetFileDescriptor.Open > 0 ? ", not released: " + MediaPlayer.Held + " players, " + AssetFileDescriptor.Open + " asset files" : ""));
             }
             foreach (var item in Items().Where(i => i.Line != null))
             {

@@ -131,6 +131,15 @@ namespace Almohaseb3Mobile.Tests
             Assert.Contains(Lines("1. 3.1 | 10 | شركة الدواء الليبية", "2. 3 | 48 | شركة الدواء الليبية"), screen);
             Assert.Contains(Lines("اجمالي الكمية المباعة:", "5", "المردودات:", "1"), screen);
             Assert.Contains(Lines("1. 3 | علبة | 40", "2. 3 | علبة | 8"), phone.Pick("PickerDate", "1"));
+
+            // Closing the popup without a choice leaves the choice to the picker.
+            phone.Back();
+            phone.Tap("تتبع الأصناف");
+            phone.Answer("بحث يدوي");
+            phone.Type("Barcode", ItemShop.Barcode(1));
+            phone.Tap("بحث");
+            Assert.DoesNotContain("-- popup", phone.Back());
+            Assert.Contains(Lines("1. 3 | علبة | 8", "2. 3 | علبة | 40"), phone.Pick("PickerDate", "2"));
         }
 
         [Fact]
@@ -143,6 +152,7 @@ namespace Almohaseb3Mobile.Tests
             var screen = phone.Scan(ItemShop.Barcode(2));
             Assert.Contains("== بيانات الصنف (ProductTrackingPage) ==", screen);
             Assert.Contains("sound: beep.mp3 (played 1)", screen);
+            Assert.DoesNotContain("not released", screen);
             Assert.DoesNotContain("-- popup", screen);
             Assert.Contains(Lines("9.5", "قطرة عين"), screen);
             Assert.Contains(Lines("1. 6 | زجاجة | 12", "2026-11-25"), screen);
@@ -244,6 +254,13 @@ namespace Almohaseb3Mobile.Tests
         [Fact]
         public void Expiry_shows_three_tabs_with_the_batches_of_their_windows_and_a_search()
         {
+            // A server without the expiry routes: the tabs' loads fail and say so.
+            using (var old = shop.LogInAt(shop.Address + "/old"))
+            {
+                old.Tap("مراقبة الأصناف");
+                Assert.Contains("toast: حدث خطأ أثناء الاتصال بالمنظومة", old.Tap("مراقبة الصلاحية"));
+            }
+
             using var phone = shop.LogIn();
             phone.Tap("مراقبة الأصناف");
 

@@ -5,14 +5,15 @@ namespace Almohaseb3Mobile.Tests
 {
     // Job 21 (purchase invoices). Each test posts to its own item and supplier, so the order of
     // the tests does not matter: item 1 and supplier 201 for the job, item 2 (two units) and
-    // supplier 202 for the conversion, item 3 and a new supplier for the new supplier.
+    // supplier 202 for the conversion, item 3 and a new supplier for the new supplier; supplier
+    // 200 has no invoices.
     public class PurchaseShop : ShopFixture
     {
         public PurchaseShop() : base("""
             {
               "domain": { "-P1": { "ID": 1, "Url": "{A1}" } },
               "users": [ { "no": "1", "name": "أحمد", "password": "1234", "level": "0", "permissions": { "Showing_Income": true } } ],
-              "suppliers": [ { "no": "201", "name": "شركة الدواء" }, { "no": "202", "name": "مستودع النور" } ],
+              "suppliers": [ { "no": "201", "name": "شركة الدواء" }, { "no": "202", "name": "مستودع النور" }, { "no": "200", "name": "مخزن الأمانة" } ],
               "places": [ { "no": 1, "name": "المخزن الرئيسي", "default": true } ],
               "items": [
                 { "no": "1", "name": "بنادول 500", "barcode": "1001", "container": "علبة", "price": 4.5, "price2": 5, "buyPrice": 3,
@@ -83,6 +84,8 @@ namespace Almohaseb3Mobile.Tests
             {
                 phone.Type(entry, "");
                 Refused(phone, alert);
+                phone.Type(entry, "1.2.3");
+                Refused(phone, alert);
                 phone.Type(entry, text);
             }
             phone.Type("AddedQuantity", "1");
@@ -90,14 +93,23 @@ namespace Almohaseb3Mobile.Tests
             phone.Type("SupplierText", "شركة الدواء");
             Refused(phone, "يرجى ادخال او اختيار الفاتورة");
 
-            // An unknown barcode leaves no product: its details don't open and the add asks again.
-            Search(phone, "999999");
-            var details = phone.Tap("تفاصيل");
-            Assert.DoesNotContain("crash:", details);
-            Assert.DoesNotContain("-- popup", details);
+            // An invoice picked under one supplier goes when a supplier without invoices is picked.
+            phone.Type("SupplierText", "");
+            Assert.Contains("1. F-1", phone.Row(1, "SupplierListView"));
+            phone.Row(1, "InvoiceNumberListView");
+            phone.Back();
+            var screen = phone.Row(3, "SupplierListView");
+            Assert.Contains("toast: لا يوجد بيانات حاليا", screen);
+            Assert.DoesNotContain("1. F-1", screen);
+            Refused(phone, "يرجى ادخال او اختيار الفاتورة");
+
+            // An unknown barcode leaves no product: no row to open and the add asks again.
+            var unknown = Search(phone, "999999");
+            Assert.DoesNotContain("crash:", unknown);
+            Assert.DoesNotContain("1. بنادول 500", unknown);
             phone.Type("InvoiceNumber", "502");
             Refused(phone, "يرجى اختيار الصنف");
-            Assert.DoesNotContain("502", Get("/api/purchases/GetSupplierInvoices/201"));
+            Assert.DoesNotContain("502", Get("/api/purchases/GetSupplierInvoices/200"));
         }
 
         [Fact]
@@ -142,8 +154,8 @@ namespace Almohaseb3Mobile.Tests
             Assert.Contains("{\"Name\":\"مورد الاختبار\",\"PersonNo\":\"203\"}", Get("/api/purchases/GetSuppliers"));
 
             // The whole list has it last, with the number the server gave: its invoices load.
-            Assert.Contains("3. مورد الاختبار", phone.Type("SupplierText", ""));
-            Assert.Contains("1. 900", phone.Row(3, "SupplierListView"));
+            Assert.Contains("4. مورد الاختبار", phone.Type("SupplierText", ""));
+            Assert.Contains("1. 900", phone.Row(4, "SupplierListView"));
         }
 
         // Launches the app with the shop's activity, logs in and taps the purchases tile.

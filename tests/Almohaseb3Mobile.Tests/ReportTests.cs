@@ -16,10 +16,13 @@ namespace Almohaseb3Mobile.Tests
                 { "no": "101", "name": "محمد علي", "balance": 150.5, "status": "مدين", "phone": "0912345678", "note": "يسدد نهاية الشهر" },
                 { "no": "102", "name": "مصحة الأمل", "balance": 320, "status": "مدين", "phone": "00218925551234", "note": "يرجى تذكيره بالفاتورة" },
                 { "no": "103", "name": "علي حسن", "balance": -40, "status": "دائن", "phone": "945556677", "note": "له رصيد دائن" },
-                { "no": "104", "name": "سعاد مفتاح", "balance": 0, "status": "خالص", "phone": "+218917778899" } ],
+                { "no": "104", "name": "سعاد مفتاح", "balance": 0, "status": "خالص", "phone": "+218917778899" },
+                { "no": "105", "name": "عمر فرج", "balance": 12, "status": "مدين", "note": "بدون رقم هاتف" } ],
               "items": [ { "no": "1", "name": "بنادول", "container": "علبة", "price": 5, "buyPrice": 3 },
                          { "no": "2", "name": "شراب الكحة", "container": "زجاجة", "price": 4, "buyPrice": 2 } ],
               "movements": [
+                { "no": "7", "date": "{{At(-5, 9)}}", "user": "1", "type": 1, "customer": "زبون نقدي", "lines": [ { "item": "1", "qty": 1, "price": 1250.75 }, { "item": "2", "qty": 1, "price": 980.4 } ] },
+                { "no": "8", "date": "{{At(-5, 10)}}", "user": "1", "type": 3, "customer": "زبون نقدي", "lines": [ { "item": "1", "qty": 1, "price": 310.15 } ] },
                 { "no": "1", "date": "{{At(-4, 9)}}", "user": "2", "type": 1, "customer": "خدمة توصيل", "value": 8 },
                 { "no": "2", "date": "{{At(-3, 9)}}", "user": "1", "type": 1, "customer": "زبون نقدي", "lines": [ { "item": "1", "qty": 2, "price": 5 } ] },
                 { "no": "3", "date": "{{At(-3, 11)}}", "user": "2", "type": 2, "customer": "101", "paid": 0, "lines": [ { "item": "2", "qty": 3, "price": 4 } ] },
@@ -27,6 +30,9 @@ namespace Almohaseb3Mobile.Tests
                 { "no": "5", "date": "{{At(-2, 12)}}", "user": "1", "type": 11, "customer": "فاتورة كهرباء", "value": 35 },
                 { "no": "6", "date": "{{At(-1, 9)}}", "user": "1", "type": 1, "customer": "زبون نقدي", "discount": 1, "paid": 19, "lines": [ { "item": "2", "qty": 5, "price": 4 } ] } ],
               "cashbox": [
+                { "user": "1", "date": "{{At(-5, 9)}}", "account": "مبيعات نقدية", "paymentType": "نقدي", "comment": "فاتورة 7", "paid": 1250.75 },
+                { "user": "2", "date": "{{At(-5, 10)}}", "account": "مبيعات نقدية", "paymentType": "نقدي", "comment": "فاتورة 9", "paid": 980.4 },
+                { "user": "1", "date": "{{At(-5, 11)}}", "account": "مردودات نقدية", "paymentType": "نقدي", "comment": "مردود 8", "paid": -310.15 },
                 { "user": "1", "date": "{{At(-3, 9)}}", "account": "مبيعات نقدية", "paymentType": "نقدي", "comment": "فاتورة 2", "paid": 10 },
                 { "user": "2", "date": "{{At(-2, 10)}}", "account": "مردودات نقدية", "paymentType": "نقدي", "comment": "مردود سعاد", "paid": -5 },
                 { "user": "1", "date": "{{At(-2, 12)}}", "account": "مصروفات عامة", "paymentType": "نقدي", "comment": "فاتورة كهرباء", "paid": -35 },
@@ -251,7 +257,7 @@ namespace Almohaseb3Mobile.Tests
         public void Customer_notes_list_name_and_note()
         {
             using var phone = shop.LogIn();
-            phone.WaitFor("(badge: 3)");
+            phone.WaitFor("(badge: 4)");
             phone.Tap("customerButton");
 
             var screen = phone.Tap("ملاحظات الزبائن:");
@@ -369,6 +375,22 @@ namespace Almohaseb3Mobile.Tests
             Assert.Contains("اجمالي القيم:\n55\n", screen);
         }
 
+        // Money sums: amounts with cents add up exactly in the item movements, the general totals
+        // and the treasuries.
+        [Fact]
+        public void Sums_of_amounts_with_cents_are_exact()
+        {
+            using var phone = shop.LogIn();
+
+            Assert.Contains("اجمالي القيم:\n2541.30", Movements(phone, "PM", -5, null, null, "movAll"));
+            phone.Back();
+            var screen = Movements(phone, "GMT", -5, null, null, "movAll");
+            Assert.Contains("1. مبيعات نقدية | 2231.15 | 2231.15 | 0", screen);
+            Assert.Contains("اجمالي القيم:\n2541.30\nاجمالي المدفوع:\n2541.30\nاجمالي الخصومات:\n0", screen);
+            phone.Back();
+            Assert.Contains("اجمالي القيم:\n1921.00", Treasury(phone, -5, null, null));
+        }
+
         // WhatsApp numbers: 00218 and a leading 0 become +218, +218 stays, and any other number
         // gets +218 in front; the notes page keeps the rewritten number for its SMS too.
         [Fact]
@@ -381,6 +403,10 @@ namespace Almohaseb3Mobile.Tests
             Assert.Contains("whatsapp to +218925551234: يرجى تذكيره بالفاتورة", phone.Tap("WhatsApp 2"));
             Assert.Contains("whatsapp to +218945556677: له رصيد دائن", phone.Tap("WhatsApp 3"));
             Assert.Contains("sms to +218945556677: له رصيد دائن", phone.Tap("رسالة نصية 3"));
+            // A customer with no number: nothing to send, and no crash.
+            var none = phone.Tap("WhatsApp 4");
+            Assert.DoesNotContain("crash:", none);
+            Assert.Contains("whatsapp to +218945556677: له رصيد دائن", none);
             phone.Tap("back.png");
 
             phone.Tap("customerButton");
@@ -399,10 +425,18 @@ namespace Almohaseb3Mobile.Tests
             Assert.Contains("[Entry PhoneEntry: +218911112222]", screen);
         }
 
-        // The replies without data: each report shows its toast and stays where it was.
+        // The replies without data: each report shows its toast and stays where it was; a server
+        // without the start-date route gives an error, not a date.
         [Fact]
         public void Empty_replies_show_their_toast()
         {
+            using (var old = shop.LogInAt(shop.Address + "/old"))
+            {
+                var error = old.Tap("profButton");
+                Assert.Contains("alert: Network error: حدث خطا اثناء الاتصال بالمنظومة", error);
+                Assert.DoesNotContain("crash:", error);
+            }
+
             using var phone = shop.LogIn();
             phone.Tap("profButton");
             var screen = Profits(phone, 0);

@@ -82,6 +82,18 @@ namespace Almohaseb3Mobile.Tests
             return phone;
         }
 
+        // Starts the app with one activity at address, saved under ID 9, which has no Domain record
+        // (so the start keeps the address), and أحمد's login saved; returns on OperationsPage.
+        public Handset LogInAt(string address)
+        {
+            var phone = Launch("[{\"_Name\":\"قديم\",\"_IP\":\"" + address + "\",\"Url\":\"shop\",\"ID\":9}]");
+            File.WriteAllText(Path.Combine(phone.Storage, "قديم"), "{\"Name\":\"أحمد\",\"Level\":\"0\",\"Person_No\":\"1\"}");
+            phone.WaitFor("(MainPage)");
+            phone.Row(1);
+            phone.WaitFor("(OperationsPage)");
+            return phone;
+        }
+
         public void Dispose()
         {
             server.Kill(true);

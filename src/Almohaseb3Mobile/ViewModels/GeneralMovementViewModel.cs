@@ -12,9 +12,10 @@ namespace Almohaseb3Mobile.ViewModels
             set => SetProperty(ref generalMovements, value);
         }
 
-        float sumValues;
-        float sumPaid;
-        float sumDiscount;
+        // Money is summed as decimal, so amounts with cents add up exactly.
+        decimal sumValues;
+        decimal sumPaid;
+        decimal sumDiscount;
 
         /// <summary>
         /// Sums every movement of every group and passes the three totals to the totals page as
@@ -28,11 +29,11 @@ namespace Almohaseb3Mobile.ViewModels
             {
                 foreach (var v in i.Movements)
                 {
-                    // float.Parse throws on null or non-numeric text, and it reads numbers using
+                    // decimal.Parse throws on null or non-numeric text, and it reads numbers using
                     // the current culture.
-                    sumValues += float.Parse(v.Value);
-                    sumPaid += float.Parse(v.Paid);
-                    sumDiscount += float.Parse(v.Discount);
+                    sumValues += decimal.Parse(v.Value);
+                    sumPaid += decimal.Parse(v.Paid);
+                    sumDiscount += decimal.Parse(v.Discount);
                 }   
             }
             MovementsGeneralTotalPage.Instance.SetTotals(sumValues.ToString(), sumPaid.ToString(), sumDiscount.ToString());

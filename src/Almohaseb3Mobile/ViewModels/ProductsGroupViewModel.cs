@@ -40,8 +40,8 @@ namespace Almohaseb3Mobile.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds Items from productsList and expands every entry; an empty productsList leaves
-        /// Items empty.
+        /// Rebuilds Items from the products of productsList whose name holds keyword and expands
+        /// every entry; an empty productsList leaves Items empty.
         /// </summary>
         public void UpdateItems(string keyword)
         {
@@ -49,7 +49,7 @@ namespace Almohaseb3Mobile.ViewModels
             {
                 List<ProductViewModel> stringList = Items.Where(s => s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)).ToList();
                 Items.Clear();
-                foreach (var product in productsList)
+                foreach (var product in productsList.Where(p => p.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
                 {
                     ProductViewModel t = new ProductViewModel(product, false);
                     Items.Add(t);
@@ -94,6 +94,9 @@ namespace Almohaseb3Mobile.ViewModels
                 {
                     if (items.Count > 0)
                     {
+                        // The loop above only showed that there are products; the list is built
+                        // once, here.
+                        Items.Clear();
                         foreach (var product in productsList)
                         {
                             ProductViewModel x = new ProductViewModel(product, false);

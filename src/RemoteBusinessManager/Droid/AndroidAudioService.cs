@@ -23,6 +23,12 @@ namespace RemoteBusinessManager.Droid
                 player.Start();
             };
             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            // The player keeps its own copy of the descriptor, and lets go of the sound once it
+            // has played.
+            fd.Close();
+            player.Completion += (s, e) => {
+                player.Release();
+            };
             player.Prepare();
         }
     }

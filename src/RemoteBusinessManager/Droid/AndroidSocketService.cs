@@ -23,8 +23,8 @@ namespace RemoteBusinessManager.Droid
                 Ping p = new Ping();
                 // The timeout is 7000 ms.
                 PingReply pr = p.Send(address, 7000);
-                // Any reply counts as reachable, even a timed-out status.
-                if(pr != null)
+                // Only a successful reply counts as reachable; a timed-out status does not.
+                if(pr != null && pr.Status == IPStatus.Success)
                 {   
                     System.Console.WriteLine("Status :  "+ pr.Status.ToString() + " \n Time : " + pr.RoundtripTime.ToString() + " \n Address : " + pr.Address?.ToString());
                     return true;

@@ -36,6 +36,8 @@ namespace RemoteBusinessManager.Droid
 			{
                  CrossCurrentActivity.Current.Activity.StartActivity(typeof(CameraActivity));
             }
+			// This detector only answered IsOperational; CameraActivity builds its own.
+			barcodeDetector.Release();
 		}
 	}
 }
