@@ -1,10 +1,15 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using Almohaseb3Mobile;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 namespace DordeLin {
 	
 	
-	public partial class ProductSerialPopupPage : global::Rg.Plugins.Popup.Pages.PopupPage {
+	public partial class ProductSerialPopupPage : PopupPage {
 		
-		private global::System.Threading.Tasks.TaskCompletionSource<global::System.Collections.ObjectModel.ObservableCollection<string>> quantityTask = new global::System.Threading.Tasks.TaskCompletionSource<global::System.Collections.ObjectModel.ObservableCollection<string>>();
+		private TaskCompletionSource<ObservableCollection<string>> serialsTask = new TaskCompletionSource<ObservableCollection<string>>();
 
 		public ProductSerialPopupPage() {
 			this.InitializeComponent();
@@ -16,12 +21,12 @@ namespace DordeLin {
 			this.SnListView.ItemsSource = PurchasesPage.Instance.SnList;
 		}
 
-		public global::System.Threading.Tasks.Task<global::System.Collections.ObjectModel.ObservableCollection<string>> ReturnPageResult()
+		public Task<ObservableCollection<string>> ReturnPageResult()
 		{
-			return quantityTask.Task;
+			return serialsTask.Task;
 		}
 
-		private async void AddSerial_Clicked(object sender, global::System.EventArgs e)
+		private async void AddSerial_Clicked(object sender, EventArgs e)
 		{
 			if (this.SerialText.Text ==null || this.SerialText.Text.Trim() =="")
 			{
@@ -39,21 +44,21 @@ namespace DordeLin {
 			}
 			PurchasesPage.Instance.SnList.Add(this.SerialText.Text.Trim());
 
-			int _AddedQuantity =int.Parse(this.AddedQuantity.Text);
-			_AddedQuantity--;
-			this.AddedQuantity.Text = _AddedQuantity.ToString();
+			int addedQuantity =int.Parse(this.AddedQuantity.Text);
+			addedQuantity--;
+			this.AddedQuantity.Text = addedQuantity.ToString();
 
-			if (_AddedQuantity == 0)
+			if (addedQuantity == 0)
 			{
-				await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-				quantityTask.SetResult(PurchasesPage.Instance.SnList);
+				await PopupNavigation.Instance.PopAsync();
+				serialsTask.SetResult(PurchasesPage.Instance.SnList);
 			}
 		}
 
-		private async void Button_Clicked(object sender, global::System.EventArgs e)
+		private async void Cancel(object sender, EventArgs e)
 		{
-			await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-			quantityTask.SetResult(null);
+			await PopupNavigation.Instance.PopAsync();
+			serialsTask.SetResult(null);
 		}
 	}
 }
