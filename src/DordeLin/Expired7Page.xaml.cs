@@ -27,7 +27,7 @@ namespace DordeLin
             services = new WebApiServices(ip);
 
             productListView.ItemsSource = products;
-            productListView.ItemTapped += (object sender, ItemTappedEventArgs itemm) =>
+            productListView.ItemTapped += (object sender, ItemTappedEventArgs args) =>
             {
                 var listView = (ListView)sender;
                 listView.SelectedItem = null;
@@ -48,10 +48,10 @@ namespace DordeLin
             {
                 await foreach (var item in services.GetExpired7())
                 {
-                    // The item is parked in a field because AddPerson takes no arguments; awaiting
+                    // The item is parked in a field because AddProduct takes no arguments; awaiting
                     // each add keeps the field from being overwritten before it is read.
                     product = item;
-                    await Device.InvokeOnMainThreadAsync(AddPerson);
+                    await Device.InvokeOnMainThreadAsync(AddProduct);
                 }
             }
             catch (Exception)
@@ -76,7 +76,7 @@ namespace DordeLin
         /// Returns object only to fit the Func overload of InvokeOnMainThreadAsync; the value is
         /// ignored.
         /// </summary>
-        private object AddPerson()
+        private object AddProduct()
         {
 
             products.Add(product);

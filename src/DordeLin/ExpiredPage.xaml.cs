@@ -42,10 +42,10 @@ namespace DordeLin
 		    {
 			    await foreach (var p in services.GetExpired())
 			    {
-				    // AddPerson reads this field, so it must be set before each main-thread call.
+				    // AddProduct reads this field, so it must be set before each main-thread call.
 				    // Awaiting that call keeps the next item from overwriting it first.
 				    product = p;
-				    await Device.InvokeOnMainThreadAsync(AddPerson);
+				    await Device.InvokeOnMainThreadAsync(AddProduct);
 			    }
 		    }
 		    catch (Exception)
@@ -63,7 +63,7 @@ namespace DordeLin
 		    }
 	    }
 
-	    object AddPerson() {
+	    object AddProduct() {
 		    products.Add(product);
 		    return null;
 	    }
