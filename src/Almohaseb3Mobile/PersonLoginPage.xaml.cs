@@ -10,7 +10,7 @@ namespace Almohaseb3Mobile {
         private global::RemoteBusinessManager.Person person;
         private global::RemoteBusinessManager.ActivityPlace place;
         private int index;
-        private MyView popupView;
+        private PasswordPopupPage popupView;
 
         public PersonLoginPage() {
             InitializeComponent();
@@ -44,7 +44,7 @@ namespace Almohaseb3Mobile {
             personListView.ItemsSource = persons;
             personListView.ItemTapped += (sender, itemm) => {
                 person = (global::RemoteBusinessManager.Person) itemm.Item;
-                popupView = new MyView((global::RemoteBusinessManager.Person) itemm.Item, this);
+                popupView = new PasswordPopupPage((global::RemoteBusinessManager.Person) itemm.Item, this);
                 Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(popupView);
             };
         }

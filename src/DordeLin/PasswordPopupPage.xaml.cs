@@ -9,19 +9,19 @@ namespace DordeLin
 {   
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MyView : PopupPage
+    public partial class PasswordPopupPage : PopupPage
     {
         private Person person;
         private PersonLoginPage page;
 
-        public MyView()
+        public PasswordPopupPage()
         {
             InitializeComponent();
 
 
         }
 
-        public MyView(Person person, PersonLoginPage page)
+        public PasswordPopupPage(Person person, PersonLoginPage page)
         {
             InitializeComponent();
             this.person = person;
@@ -35,12 +35,12 @@ namespace DordeLin
 
 
 
-        public void GoBack(Object sender, EventArgs e)
+        public void Login(Object sender, EventArgs e)
         {
 
-            if (balance.Text != null)
+            if (password.Text != null)
             {
-                if (balance.Text.Trim().Equals(person.Password))
+                if (password.Text.Trim().Equals(person.Password))
                 {
 
                     Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
