@@ -46,7 +46,7 @@ namespace Almohaseb3Mobile
 
             // The server's null result means the call failed, which is different from an empty
             // list meaning no records for that date.
-            products = await services.GetAcceessControl(datePicker.Date.ToString("yyyy-M-d"), datePicker.Date);
+            products = await services.GetAccessControl(datePicker.Date.ToString("yyyy-M-d"), datePicker.Date);
             if (products == null)
             {
                 await DisplayAlert("Network error", "حدث خطا اثناء الاتصال بالمنظومة", "ok");

@@ -1474,7 +1474,7 @@ namespace RemoteBusinessManager
         /// dateFrom is a string sent as given, but dateTo is a DateTime and is shifted by one day
         /// before it is formatted.
         /// </summary>
-        public async Task<List<AccessControl>> GetAcceessControl(string dateFrom,DateTime dateTo)
+        public async Task<List<AccessControl>> GetAccessControl(string dateFrom,DateTime dateTo)
         {
             try
             {
