@@ -227,9 +227,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -275,9 +274,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -376,9 +374,8 @@ namespace RemoteBusinessManager
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -420,9 +417,8 @@ namespace RemoteBusinessManager
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -513,9 +509,8 @@ namespace RemoteBusinessManager
                     return null;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -598,9 +593,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -648,9 +642,8 @@ namespace RemoteBusinessManager
                 }
             
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -695,9 +688,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -742,9 +734,8 @@ namespace RemoteBusinessManager
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -790,9 +781,8 @@ namespace RemoteBusinessManager
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -810,7 +800,6 @@ namespace RemoteBusinessManager
                 client.Timeout = TimeSpan.FromSeconds(10);
 
                 Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/quantity/GetProductsTrackByName/" + name);
-                string qsd = uri.ToString();
                 // A cancelled token ends the request with an exception, and the catch turns that
                 // into null.
                 HttpResponseMessage response = await client.GetAsync(uri.ToString(), ProductNameTrackPage.Cts.Token);
@@ -849,9 +838,8 @@ namespace RemoteBusinessManager
                     return products;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -898,9 +886,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -943,9 +930,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -995,9 +981,8 @@ namespace RemoteBusinessManager
                     return product;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1051,9 +1036,8 @@ namespace RemoteBusinessManager
                     return product;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1350,13 +1334,11 @@ namespace RemoteBusinessManager
                 Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/test/TestService2");
                 HttpResponseMessage response = await client.GetAsync(uri);
 
-                string restr1 = await response.Content.ReadAsStringAsync();
-                restr = restr1;
+                restr = await response.Content.ReadAsStringAsync();
                 return restr;
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1382,9 +1364,8 @@ namespace RemoteBusinessManager
                 }
                 return restr;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1423,9 +1404,8 @@ namespace RemoteBusinessManager
                     return times;
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1464,9 +1444,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }
@@ -1560,9 +1539,8 @@ namespace RemoteBusinessManager
                     return movements;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string m = e.Message;
                 return null;
             }
         }

@@ -44,8 +44,7 @@ namespace RemoteBusinessManager.Droid
                 {
                     s.Append(line);
                 }
-                path = s.ToString();
-                return path;
+                return s.ToString();
             }
 
         }

@@ -31,9 +31,8 @@ namespace RemoteBusinessManager.Droid
                 }
                 return false;
             }
-            catch(System.Exception e)
+            catch(System.Exception)
             {
-                string msg = e.Message;
                 return false;
             }
         }
