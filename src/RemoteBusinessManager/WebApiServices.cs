@@ -59,17 +59,17 @@ namespace RemoteBusinessManager
                     {
                         try
                         {
-                            string p1 = App.activityList[i].Url.ToLower();
-                            var firebaseClient1 = new Firebase.Database.FirebaseClient((p1.Contains("https://") && p1.Contains(".firebaseio.com"))? p1 : "https://" + p1 + ".firebaseio.com");
-                            var exchanges1 = await firebaseClient1.Child("Domain").OnceAsync<ActivityPlace>();
-                            // If no Domain entry matches this activity's ID, ac is null and the
+                            string source = App.activityList[i].Url.ToLower();
+                            var firebaseClient = new Firebase.Database.FirebaseClient((source.Contains("https://") && source.Contains(".firebaseio.com"))? source : "https://" + source + ".firebaseio.com");
+                            var activities = await firebaseClient.Child("Domain").OnceAsync<ActivityPlace>();
+                            // If no Domain entry matches this activity's ID, activity is null and the
                             // next line throws. The catch then reports the activity index and
                             // stops the loop.
-                            var ac = exchanges1.Where(a => a.Object.ID == App.activityList[i].ID).FirstOrDefault();
+                            var activity = activities.Where(a => a.Object.ID == App.activityList[i].ID).FirstOrDefault();
 
                             // Only the refreshed _IP is written back. The ID and Url of the
                             // activity are left unchanged.
-                            App.activityList[i]._IP = ac.Object.Url;
+                            App.activityList[i]._IP = activity.Object.Url;
                         }
                         catch (Exception e)
                         {
@@ -181,7 +181,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<Almohaseb3Mobile.Models.Supplier> movements = new List<Almohaseb3Mobile.Models.Supplier>(); ;
+                List<Almohaseb3Mobile.Models.Supplier> suppliers = new List<Almohaseb3Mobile.Models.Supplier>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -192,20 +192,20 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements.Add(new Almohaseb3Mobile.Models.Supplier(restr));
-                    return movements;
+                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    return suppliers;
                 }
                 else if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed") || restr.Contains("No HTTP resource was found that matches the request URI"))
                 {
                     restr = "UPDATE";
-                    movements.Add(new Almohaseb3Mobile.Models.Supplier(restr));
-                    return movements;
+                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    return suppliers;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    movements.Add(new Almohaseb3Mobile.Models.Supplier(restr));
-                    return movements;
+                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    return suppliers;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
@@ -214,17 +214,17 @@ namespace RemoteBusinessManager
                     // The first part holds the suppliers and the second the exchange places. If
                     // the marker is absent, split[1] throws and the catch returns null.
                     string[] split = jsonresult.Split("[SPLIT]");
-                    movements = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.Supplier>>(split[0]);
+                    suppliers = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.Supplier>>(split[0]);
                     // As a side effect, this call overwrites the places list on the shared
                     // OperationsPage instance. Callers that read Places depend on this call having
                     // succeeded first.
                     Almohaseb3Mobile.OperationsPage.Instance.Places = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.ExchangePlace>>(split[1]);
-                    return movements;
+                    return suppliers;
                 }
                 else
                 {
-                    movements.Add(new Almohaseb3Mobile.Models.Supplier(restr));
-                    return movements;
+                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    return suppliers;
                 }
             }
             catch (Exception)
@@ -236,7 +236,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<Person> movements = new List<Person>(); ;
+                List<Person> people = new List<Person>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -247,31 +247,31 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
                 else if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed") || restr.Contains("No HTTP resource was found that matches the request URI"))
                 {
                     restr = "UPDATE";
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Person>>(jsonresult);
-                    return movements;
+                    people = JsonConvert.DeserializeObject<List<Person>>(jsonresult);
+                    return people;
                 }
                 else
                 {
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
             }
             catch (Exception)
@@ -334,7 +334,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<Person> movements = new List<Person>(); ;
+                List<Person> people = new List<Person>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -345,32 +345,32 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
 
                 }
                 else if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed") || restr.Contains("No HTTP resource was found that matches the request URI"))
                 {
                     restr = "UPDATE";
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Person>>(jsonresult);
-                    return movements;
+                    people = JsonConvert.DeserializeObject<List<Person>>(jsonresult);
+                    return people;
                 }
                 else
                 {
-                    movements.Add(new Person(restr));
-                    return movements;
+                    people.Add(new Person(restr));
+                    return people;
                 }
 
             }
@@ -469,7 +469,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<Invoice> movements = new List<Invoice>();
+                List<Invoice> invoices = new List<Invoice>();
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -483,24 +483,24 @@ namespace RemoteBusinessManager
                 // marker item. The caller cannot tell these cases from a genuine empty result.
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    return movements;
+                    return invoices;
                 }
                 else if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     // Assigning restr here has no effect on what is returned.
                     restr = "UPDATE";
-                    return movements;
+                    return invoices;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    return movements;
+                    return invoices;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Invoice>>(jsonresult);
-                    return movements;
+                    invoices = JsonConvert.DeserializeObject<List<Invoice>>(jsonresult);
+                    return invoices;
                 }
                 else
                 {
@@ -518,7 +518,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                ObservableCollection<Profit> movements;
+                ObservableCollection<Profit> profits;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -533,14 +533,14 @@ namespace RemoteBusinessManager
                 if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<ObservableCollection<Profit>>(jsonresult);
-                    return movements;
+                    profits = JsonConvert.DeserializeObject<ObservableCollection<Profit>>(jsonresult);
+                    return profits;
                 }
                 else
                 {
-                    movements = new ObservableCollection<Profit>();
-                    movements.Add(new Profit(restr));
-                    return movements;
+                    profits = new ObservableCollection<Profit>();
+                    profits.Add(new Profit(restr));
+                    return profits;
                 }
             }
             catch
@@ -848,7 +848,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                ObservableCollection<Product> movements = new ObservableCollection<Product>();
+                ObservableCollection<Product> products = new ObservableCollection<Product>();
                 HttpClient client = new HttpClient();
 
                 // The timeout is twenty seconds here. An invoice detail reply may be larger than
@@ -863,27 +863,27 @@ namespace RemoteBusinessManager
                 // All marker replies and any error status come back as an empty collection.
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    return movements;
+                    return products;
                 }
                 else if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
-                    return movements;
+                    return products;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    return movements;
+                    return products;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<ObservableCollection<Product>>(jsonresult);
-                    return movements;
+                    products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(jsonresult);
+                    return products;
                 }
                 else
                 {
-                    return movements;
+                    return products;
                 }
             }
             catch (Exception)
@@ -994,7 +994,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<Product> product = new List<Product>();
+                List<Product> products = new List<Product>();
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -1007,33 +1007,33 @@ namespace RemoteBusinessManager
                 if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
-                    product = new List<Product>();
-                    product.Add(new Product(restr));
-                    return product;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
                 else if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    product = new List<Product>();
-                    product.Add(new Product(restr));
-                    return product;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
-                    product = new List<Product>();
-                    product.Add(new Product(restr));
-                    return product;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    product = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
-                    return product;
+                    products = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
+                    return products;
                 }
                 else
                 {
-                    product = new List<Product>();
-                    product.Add(new Product(restr));
-                    return product;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
             }
             catch (Exception)
@@ -1282,7 +1282,7 @@ namespace RemoteBusinessManager
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
-                List<Product> movements;
+                List<Product> products;
 
                 // The end date is moved forward by one day before it is sent. For example,
                 // "2021-3-5" is sent as the short date of 2021-3-6, so the server range takes in
@@ -1303,14 +1303,14 @@ namespace RemoteBusinessManager
                 if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
-                    return movements;
+                    products = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
+                    return products;
                 }
                 else
                 {
-                    movements = new List<Product>();
-                    movements.Add(new Product(restr));
-                    return movements;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
             }
             catch
@@ -1373,7 +1373,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<string> times;
+                List<string> products;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -1384,24 +1384,24 @@ namespace RemoteBusinessManager
                 string restr = await response.Content.ReadAsStringAsync();
 
                 // On the unlicensed reply or an error status, the list holds just the raw body
-                // text, not time values.
+                // text, not item names.
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    times = new List<string>();
-                    times.Add(restr);
-                    return times;
+                    products = new List<string>();
+                    products.Add(restr);
+                    return products;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    times = JsonConvert.DeserializeObject<List<string>>(jsonresult);
-                    return times;
+                    products = JsonConvert.DeserializeObject<List<string>>(jsonresult);
+                    return products;
                 }
                 else
                 {
-                    times = new List<string>();
-                    times.Add(restr);
-                    return times;
+                    products = new List<string>();
+                    products.Add(restr);
+                    return products;
                 }
             }
             catch(Exception)
@@ -1416,7 +1416,7 @@ namespace RemoteBusinessManager
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
-                List<Product> movements;
+                List<Product> products;
 
                 Uri uri = new Uri(SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/quantity/GetLimitedProducts");
                 HttpResponseMessage response = await client.GetAsync(uri);
@@ -1427,21 +1427,21 @@ namespace RemoteBusinessManager
                 // other lookups.
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements = new List<Product>();
-                    movements.Add(new Product(restr));
-                    return movements;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
-                    return movements;
+                    products = JsonConvert.DeserializeObject<List<Product>>(jsonresult);
+                    return products;
                 }
                 else
                 {
-                    movements = new List<Product>();
-                    movements.Add(new Product(restr));
-                    return movements;
+                    products = new List<Product>();
+                    products.Add(new Product(restr));
+                    return products;
                 }
             }
             catch(Exception)
@@ -1457,7 +1457,7 @@ namespace RemoteBusinessManager
         {
             try
             {
-                List<AccessControl> movements;
+                List<AccessControl> records;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -1474,21 +1474,21 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements = new List<AccessControl>();
-                    movements.Add(new AccessControl(restr));
-                    return movements;
+                    records = new List<AccessControl>();
+                    records.Add(new AccessControl(restr));
+                    return records;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<AccessControl>>(jsonresult);
-                    return movements;
+                    records = JsonConvert.DeserializeObject<List<AccessControl>>(jsonresult);
+                    return records;
                 }
                 else
                 {
-                    movements = new List<AccessControl>();
-                    movements.Add(new AccessControl(restr));
-                    return movements;
+                    records = new List<AccessControl>();
+                    records.Add(new AccessControl(restr));
+                    return records;
                 }
             }
             catch
