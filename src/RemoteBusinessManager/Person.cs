@@ -5,10 +5,10 @@ namespace RemoteBusinessManager
 {
     public class Person 
     {
-		private string namee;
-		private string namea;
-		private string personNoo;
-		private string balancee;
+		private string personName;
+		private string userName;
+		private string personNumber;
+		private string personBalance;
 		private string status;
 		private string password;
 		private string level;
@@ -19,7 +19,7 @@ namespace RemoteBusinessManager
 		/// <summary>
 		/// Msg starts as empty rather than null, unlike the other fields.
 		/// </summary>
-		private string msgg = "";
+		private string msg = "";
 		public Person(string msg)
 		{
 			this.Msg = msg;
@@ -34,11 +34,11 @@ namespace RemoteBusinessManager
 		{
 			get
 			{
-				return namee;
+				return personName;
 			}
 			set
 			{
-				this.namee = value;
+				this.personName = value;
 			}
 		}
 		public string Password
@@ -56,27 +56,27 @@ namespace RemoteBusinessManager
 		{
 			get
 			{
-				return personNoo;
+				return personNumber;
 			}
 			set
 			{
-				this.personNoo = value;
+				this.personNumber = value;
 			}
 		}
 		public string Msg { get {
-                return msgg;
+                return msg;
             } set {
-                msgg = value;
+                msg = value;
             } }
 		public string balance
 		{
 			get
 			{
-				return balancee;
+				return personBalance;
 			}
 			set
 			{
-				balancee = value;
+				personBalance = value;
 			}
 		}
 
@@ -92,9 +92,9 @@ namespace RemoteBusinessManager
 			}
 		}
 		public string Person_Name { get {
-				return namee;
+				return personName;
 			} set {
-				this.namee = value;
+				this.personName = value;
 			} }
 
 		public string Person_Pass { get {
@@ -104,9 +104,9 @@ namespace RemoteBusinessManager
 			} }
 
 		public string Person_No { get {
-				return personNoo;
+				return personNumber;
 			} set {
-				this.personNoo = value;
+				this.personNumber = value;
 			} }
 
 		public string Level { get {
@@ -121,9 +121,9 @@ namespace RemoteBusinessManager
 		/// Name has its own field, apart from name and Person_Name, so the two can differ.
 		/// </summary>
 		public string Name { get {
-				return namea;
+				return userName;
 			} set {
-				this.namea = value;
+				this.userName = value;
 			} }
 
 		public string Note { get {
