@@ -177,11 +177,11 @@ namespace RemoteBusinessManager
             string converted = JsonConvert.SerializeObject(list);
             Xamarin.Forms.DependencyService.Get<IFileService>().WriteUserFile(converted, productPath);
         }
-        public async Task<List<Almohaseb3Mobile.Models.Supplier>> GetSuppliers()
+        public async Task<List<Supplier>> GetSuppliers()
         {
             try
             {
-                List<Almohaseb3Mobile.Models.Supplier> suppliers = new List<Almohaseb3Mobile.Models.Supplier>(); ;
+                List<Supplier> suppliers = new List<Supplier>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -192,19 +192,19 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    suppliers.Add(new Supplier(restr));
                     return suppliers;
                 }
                 else if (restr.Contains("No type was found that matches the controller named 'person'") || restr.Contains("The resource you are looking for has been removed") || restr.Contains("No HTTP resource was found that matches the request URI"))
                 {
                     restr = "UPDATE";
-                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    suppliers.Add(new Supplier(restr));
                     return suppliers;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    suppliers.Add(new Supplier(restr));
                     return suppliers;
                 }
                 else if (response.IsSuccessStatusCode)
@@ -214,16 +214,16 @@ namespace RemoteBusinessManager
                     // The first part holds the suppliers and the second the exchange places. If
                     // the marker is absent, split[1] throws and the catch returns null.
                     string[] split = jsonresult.Split("[SPLIT]");
-                    suppliers = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.Supplier>>(split[0]);
+                    suppliers = JsonConvert.DeserializeObject<List<Supplier>>(split[0]);
                     // As a side effect, this call overwrites the places list on the shared
                     // OperationsPage instance. Callers that read Places depend on this call having
                     // succeeded first.
-                    Almohaseb3Mobile.OperationsPage.Instance.Places = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.ExchangePlace>>(split[1]);
+                    OperationsPage.Instance.Places = JsonConvert.DeserializeObject<List<ExchangePlace>>(split[1]);
                     return suppliers;
                 }
                 else
                 {
-                    suppliers.Add(new Almohaseb3Mobile.Models.Supplier(restr));
+                    suppliers.Add(new Supplier(restr));
                     return suppliers;
                 }
             }
@@ -279,7 +279,7 @@ namespace RemoteBusinessManager
                 return null;
             }
         }
-        public async Task<Almohaseb3Mobile.Models.Supplier> InsertPurchaseInvoice(Invoice invoice)
+        public async Task<Supplier> InsertPurchaseInvoice(Invoice invoice)
         {
             try
             {
@@ -294,31 +294,31 @@ namespace RemoteBusinessManager
                 StringContent content = new StringContent(strjson, Encoding.UTF8, "application/json");
                 var response = await client.PostAsync(uri, content);
                 string restr = await response.Content.ReadAsStringAsync();
-                Almohaseb3Mobile.Models.Supplier supplier;
+                Supplier supplier;
 
                 // Unlike the GET calls, this method compares the whole body with Equals, not
                 // Contains. A marker with quotes or extra text around it is not matched here.
                 if (restr.Equals("EMPTY"))
                 {
                     restr = "EMPTY";
-                    supplier = new Almohaseb3Mobile.Models.Supplier(restr);
+                    supplier = new Supplier(restr);
                     return supplier;
                 }
                 else if (restr.Equals("UPDATE"))
                 {
                     restr = "UPDATE";
-                    supplier = new Almohaseb3Mobile.Models.Supplier(restr);
+                    supplier = new Supplier(restr);
                     return supplier;
                 }
                 else if (restr.Equals("نسخة غير مرخصة"))
                 {
                     restr = "نسخة غير مرخصة";
-                    supplier = new Almohaseb3Mobile.Models.Supplier(restr);
+                    supplier = new Supplier(restr);
                     return supplier;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
-                    supplier = JsonConvert.DeserializeObject<Almohaseb3Mobile.Models.Supplier>(restr);
+                    supplier = JsonConvert.DeserializeObject<Supplier>(restr);
                     return supplier;
                 }
                 // A non-success status with an unrecognised body gives null, the same result as an
@@ -598,11 +598,11 @@ namespace RemoteBusinessManager
                 return null;
             }
         }
-        public async Task<ObservableCollection<Almohaseb3Mobile.Models.GeneralMovement>> GetGeneralMovementsTotal(string dateFrom, string dateTo, string account, string user)
+        public async Task<ObservableCollection<GeneralMovement>> GetGeneralMovementsTotal(string dateFrom, string dateTo, string account, string user)
         {
             try
             {
-                ObservableCollection<Almohaseb3Mobile.Models.GeneralMovement> movements = new ObservableCollection<Almohaseb3Mobile.Models.GeneralMovement>(); ;
+                ObservableCollection<GeneralMovement> movements = new ObservableCollection<GeneralMovement>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -614,30 +614,30 @@ namespace RemoteBusinessManager
 
                 if (restr.Contains("نسخة غير مرخصة"))
                 {
-                    movements.Add(new Almohaseb3Mobile.Models.GeneralMovement(restr));
+                    movements.Add(new GeneralMovement(restr));
                     return movements;
                 }
                 else if (restr.Contains("No type was found that matches the controller named") || restr.Contains("The resource you are looking for has been removed"))
                 {
                     restr = "UPDATE";
-                    movements.Add(new Almohaseb3Mobile.Models.GeneralMovement(restr));
+                    movements.Add(new GeneralMovement(restr));
                     return movements;
                 }
                 else if (restr.Contains("EMPTY"))
                 {
                     restr = "EMPTY";
-                    movements.Add(new Almohaseb3Mobile.Models.GeneralMovement(restr));
+                    movements.Add(new GeneralMovement(restr));
                     return movements;
                 }
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<ObservableCollection<Almohaseb3Mobile.Models.GeneralMovement>>(jsonresult);
+                    movements = JsonConvert.DeserializeObject<ObservableCollection<GeneralMovement>>(jsonresult);
                     return movements;
                 }
                 else
                 {
-                    movements.Add(new Almohaseb3Mobile.Models.GeneralMovement(restr));
+                    movements.Add(new GeneralMovement(restr));
                     return movements;
                 }
             
@@ -647,11 +647,11 @@ namespace RemoteBusinessManager
                 return null;
             }
         }
-        public async Task<List<Almohaseb3Mobile.Models.TotalMovement>> GetTotalMovementDetails(string dateFrom, string dateTo, string account,string userno)
+        public async Task<List<TotalMovement>> GetTotalMovementDetails(string dateFrom, string dateTo, string account,string userno)
         {
             try
             {
-                List<Almohaseb3Mobile.Models.TotalMovement> movements = new List<Almohaseb3Mobile.Models.TotalMovement>(); ;
+                List<TotalMovement> movements = new List<TotalMovement>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -680,7 +680,7 @@ namespace RemoteBusinessManager
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.TotalMovement>>(jsonresult);
+                    movements = JsonConvert.DeserializeObject<List<TotalMovement>>(jsonresult);
                     return movements;
                 }
                 else
@@ -891,11 +891,11 @@ namespace RemoteBusinessManager
                 return null;
             }
         }
-        public async Task<List<Almohaseb3Mobile.Models.ProductMovement>> GetProductsMovement(string from, string to, string accounts, string userNo)
+        public async Task<List<ProductMovement>> GetProductsMovement(string from, string to, string accounts, string userNo)
         {
             try
             {
-                List<Almohaseb3Mobile.Models.ProductMovement> movements = new List<Almohaseb3Mobile.Models.ProductMovement>(); ;
+                List<ProductMovement> movements = new List<ProductMovement>(); ;
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -922,7 +922,7 @@ namespace RemoteBusinessManager
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.ProductMovement>>(jsonresult);
+                    movements = JsonConvert.DeserializeObject<List<ProductMovement>>(jsonresult);
                     return movements;
                 }
                 else
@@ -1496,11 +1496,11 @@ namespace RemoteBusinessManager
                 return null;
             }
         }
-        public async Task<List<Almohaseb3Mobile.Models.TreasuryMovement>> GetTreasuriesMovements(string from, string to, string personNo)
+        public async Task<List<TreasuryMovement>> GetTreasuriesMovements(string from, string to, string personNo)
         {
             try
             {
-                List<Almohaseb3Mobile.Models.TreasuryMovement> movements = new List<Almohaseb3Mobile.Models.TreasuryMovement>();
+                List<TreasuryMovement> movements = new List<TreasuryMovement>();
                 HttpClient client = new HttpClient();
 
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -1531,7 +1531,7 @@ namespace RemoteBusinessManager
                 else if (response.IsSuccessStatusCode)
                 {
                     string jsonresult = await response.Content.ReadAsStringAsync();
-                    movements = JsonConvert.DeserializeObject<List<Almohaseb3Mobile.Models.TreasuryMovement>>(jsonresult);
+                    movements = JsonConvert.DeserializeObject<List<TreasuryMovement>>(jsonresult);
                     return movements;
                 }
                 else
