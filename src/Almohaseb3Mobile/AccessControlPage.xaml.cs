@@ -27,8 +27,8 @@ namespace Almohaseb3Mobile
                 // This changes the caller's own objects, so a reused list no longer holds the day.
                 list[i].Date = s.ToShortTimeString();
             }
-            AccessCotrolListView.ItemsSource = list;
-            AccessCotrolListView.ItemSelected += (sender,itemm) =>
+            AccessControlListView.ItemsSource = list;
+            AccessControlListView.ItemSelected += (sender,itemm) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };

@@ -512,7 +512,7 @@ namespace Almohaseb3Mobile
             await Navigation.PushAsync(new AccessControlDatePage(activityPlace, index));
         }
 
-        private async void ShowProductManagment(object sender, EventArgs e)
+        private async void ShowProductManagement(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new ProductControlPage(activityPlace, index));
         }
@@ -1329,7 +1329,7 @@ namespace Almohaseb3Mobile
                     return;
                 }
 
-                bool isSuccess = await ExecuteGetTreasureyUsers();
+                bool isSuccess = await ExecuteGetTreasuryUsers();
 
                 if (isSuccess)
                 {
@@ -1454,7 +1454,7 @@ namespace Almohaseb3Mobile
         /// As with ExecuteGetReportUsers, the first entry's Msg must be non-null, and any
         /// unrecognised Msg counts as success.
         /// </summary>
-        public async Task<bool> ExecuteGetTreasureyUsers()
+        public async Task<bool> ExecuteGetTreasuryUsers()
         {
             ReportUsers = await services.GetTreasuryUsers();
 
@@ -1487,7 +1487,7 @@ namespace Almohaseb3Mobile
                         if (!isChecked)
                         {
                             isChecked = true;
-                            return await ExecuteGetTreasureyUsers();
+                            return await ExecuteGetTreasuryUsers();
                         }
                         else
                         {

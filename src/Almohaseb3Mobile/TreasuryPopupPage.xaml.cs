@@ -61,13 +61,13 @@ namespace Almohaseb3Mobile
 			{
 				dateToLabel.IsVisible = true;
 				dateToPicker.IsVisible = true;
-				dateLable.Text = "من تاريخ:";
+				dateLabel.Text = "من تاريخ:";
 			}
 			else
 			{
 				dateToLabel.IsVisible = false;
 				dateToPicker.IsVisible = false;
-				dateLable.Text = "تاريخ البحث:";
+				dateLabel.Text = "تاريخ البحث:";
 			}
 		}
 	}
