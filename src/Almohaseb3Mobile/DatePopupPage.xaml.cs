@@ -88,7 +88,7 @@ namespace Almohaseb3Mobile
         }
 
         string option = "";
-        public async void GoBack(object sender, EventArgs e)
+        public async void ShowReport(object sender, EventArgs e)
         {
           
 

@@ -33,7 +33,7 @@ namespace Almohaseb3Mobile
             this.TotalText.Text = sum.ToString("F2") + " دينار";
         }
 
-        private void Button_Clicked(object sender, EventArgs e)
+        private void Close(object sender, EventArgs e)
         {
             Rg.Plugins.Popup.Services.PopupNavigation
                                    .Instance

@@ -22,7 +22,7 @@ namespace Almohaseb3Mobile
             this.page = page;
         }
 
-        public async void GoBack(object sender, EventArgs e)
+        public async void Search(object sender, EventArgs e)
         {
 
             // Null and whitespace-only input both show the same 2.5-second toast.

@@ -1253,7 +1253,7 @@ namespace Almohaseb3Mobile
         /// Logging out deletes the saved user file named after the location, then leaves this page.
         /// Cancelling the prompt changes nothing.
         /// </summary>
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void Logout(object sender, EventArgs e)
         {
             bool answer = await DisplayAlert("تنبيه", "تسجيل الخروج؟", "خروج", "إلغاء");
 

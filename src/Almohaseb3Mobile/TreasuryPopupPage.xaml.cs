@@ -40,7 +40,7 @@ namespace Almohaseb3Mobile
 		/// happens before the handler is attached.
 		/// </summary>
 		string personNo = "0";
-		public async void GoBack(object sender, EventArgs e)
+		public async void ShowTreasuries(object sender, EventArgs e)
 		{
 			await PopupNavigation.Instance.PopAsync();
 			if (dateSwitch.IsToggled)
