@@ -28,7 +28,7 @@ namespace Almohaseb3Mobile
                 list[i].Date = s.ToShortTimeString();
             }
             AccessControlListView.ItemsSource = list;
-            AccessControlListView.ItemSelected += (sender,itemm) =>
+            AccessControlListView.ItemSelected += (sender,args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };

@@ -59,7 +59,7 @@ namespace Almohaseb3Mobile
             productListView.ItemsSource = products;
 
          
-            productListView.ItemTapped += (sender, itemm) =>
+            productListView.ItemTapped += (sender, args) =>
             {
                 var listView = (ListView)sender;
                 listView.SelectedItem = null;

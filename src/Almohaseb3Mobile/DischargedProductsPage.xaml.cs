@@ -18,7 +18,7 @@ namespace Almohaseb3Mobile
             this.products = dischargedProducts;
             productsListView.ItemsSource = dischargedProducts;
             // Clearing the selection on each tap keeps rows from staying highlighted.
-            productsListView.ItemTapped += (object sender, ItemTappedEventArgs itemm) =>
+            productsListView.ItemTapped += (object sender, ItemTappedEventArgs args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };

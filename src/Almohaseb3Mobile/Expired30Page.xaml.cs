@@ -33,7 +33,7 @@ namespace Almohaseb3Mobile
             NavigationPage.SetHasNavigationBar(this, false);
             services = new WebApiServices(ip);
             productListView.ItemsSource = products;
-            productListView.ItemTapped += (sender, itemm) =>
+            productListView.ItemTapped += (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };
@@ -49,11 +49,11 @@ namespace Almohaseb3Mobile
                 {
                     await foreach (var p in services.GetExpired30())
                     {
-                        // The item is handed to AddPerson through this field because
+                        // The item is handed to AddProduct through this field because
                         // InvokeOnMainThreadAsync takes a parameterless callback; awaiting it keeps
                         // each add done before the field is overwritten.
                         product = p;
-                        await Device.InvokeOnMainThreadAsync(AddPerson);
+                        await Device.InvokeOnMainThreadAsync(AddProduct);
                     }
                 }
                 catch (Exception)
@@ -70,7 +70,7 @@ namespace Almohaseb3Mobile
                     img.IsVisible = true;
         }
 
-        object AddPerson()
+        object AddProduct()
         {
             products.Add(product);
             return null;

@@ -29,11 +29,11 @@ namespace Almohaseb3Mobile
 
             this.activityListView.ItemsSource = this.activityList;
 
-            activityListView.ItemTapped += async (sender, itemm) =>
+            activityListView.ItemTapped += async (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null; // de-select the row
 
-                ActivityPlace place = (ActivityPlace)itemm.Item;
+                ActivityPlace place = (ActivityPlace)args.Item;
 
                 // A file named after the site holds a cached Person; when it exists, the server is
                 // not contacted and the operations page opens directly.
@@ -42,7 +42,7 @@ namespace Almohaseb3Mobile
                     var txt = DependencyService.Get<IFileService>().GetUserFile(place._Name);
                     Person person = JsonConvert.DeserializeObject<Person>(txt);
 
-                    await Navigation.PushAsync(new OperationsPage(place, itemm.ItemIndex,person));
+                    await Navigation.PushAsync(new OperationsPage(place, args.ItemIndex,person));
                 }
                 else
                 {
@@ -82,14 +82,14 @@ namespace Almohaseb3Mobile
                                 // list, so ItemIndex picks the same site in both. An unchanged
                                 // address after a successful refresh means the site's system is
                                 // offline, not moved.
-                                if(WebApiServices.SERVER_ADDRESS!=App.activityList[itemm.ItemIndex]._IP)
+                                if(WebApiServices.SERVER_ADDRESS!=App.activityList[args.ItemIndex]._IP)
                                 {
                                     // Both lists are the same collection; setting the item again
                                     // redraws its card with the new address.
-                                    activityList[itemm.ItemIndex] = App.activityList[itemm.ItemIndex];
+                                    activityList[args.ItemIndex] = App.activityList[args.ItemIndex];
                                     // The new address also becomes the active server address, so
                                     // the next tap uses it.
-                                    WebApiServices.SERVER_ADDRESS = activityList[itemm.ItemIndex]._IP;
+                                    WebApiServices.SERVER_ADDRESS = activityList[args.ItemIndex]._IP;
                                     var toast = new ToastConfig("تم تحديث البيانات");
                                     toast.SetDuration(1500);
                                     toast.SetBackgroundColor(Xamarin.Forms.Color.FromHex("#039be5"));
@@ -118,7 +118,7 @@ namespace Almohaseb3Mobile
                     }
                     else
                     {
-                        await Navigation.PushAsync(new LoginPage(pers, place,itemm.ItemIndex));
+                        await Navigation.PushAsync(new LoginPage(pers, place,args.ItemIndex));
                     }
                 }
             };

@@ -56,7 +56,7 @@ namespace Almohaseb3Mobile
 
             // Moving the start date raises the end picker's minimum, so a range never ends before
             // it starts.
-            dateFromPicker.DateSelected += (s,eventt) =>
+            dateFromPicker.DateSelected += (s,args) =>
             {
                 dateToPicker.IsEnabled = true;
                 dateToPicker.MinimumDate = dateFromPicker.Date;

@@ -25,7 +25,7 @@ namespace Almohaseb3Mobile
             pfListView.ItemsSource = movements;
             // Clearing the selection after each tap keeps the row from staying highlighted, so
             // tapping it again still raises ItemTapped.
-            pfListView.ItemTapped += (sender, itemm) => ((ListView)sender).SelectedItem = null;
+            pfListView.ItemTapped += (sender, args) => ((ListView)sender).SelectedItem = null;
         }
 
         private void ExtendedLabel_Clicked(object sender, EventArgs e)

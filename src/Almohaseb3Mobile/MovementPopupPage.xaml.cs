@@ -24,7 +24,7 @@ namespace Almohaseb3Mobile
 
             pfListView.ItemsSource = details;
             // Clearing the selection on each tap keeps rows from staying highlighted.
-            pfListView.ItemTapped += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
+            pfListView.ItemTapped += (sender, args) => { ((ListView)sender).SelectedItem = null; };
 
             // Money is summed as decimal, so amounts with cents add up exactly.
             decimal v = 0, p = 0;

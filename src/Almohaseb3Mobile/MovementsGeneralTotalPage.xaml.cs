@@ -20,7 +20,7 @@ namespace Almohaseb3Mobile
             // The view model must be set before LoadCommand runs, because loading fills the bound
             // GeneralMovements list.
             BindingContext = new GeneralMovementViewModel();
-            MovementsListView.ItemTapped += (sender, itemm) =>
+            MovementsListView.ItemTapped += (sender, args) =>
             {
                 var listView = (ListView)sender;
                 // Clearing the selection lets the same entry be tapped again without staying

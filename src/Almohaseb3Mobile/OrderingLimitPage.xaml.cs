@@ -22,7 +22,7 @@ namespace Almohaseb3Mobile
             productsListView.ItemsSource = products;
             // Clearing the selection keeps a tapped row from staying highlighted, so taps have no
             // effect.
-            productsListView.ItemSelected += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
+            productsListView.ItemSelected += (sender, args) => { ((ListView)sender).SelectedItem = null; };
             Title = "منتجات بلغت حد الطلب" ;
 
         }

@@ -42,9 +42,9 @@ namespace Almohaseb3Mobile {
             this.index = index;
             persons = people;
             personListView.ItemsSource = persons;
-            personListView.ItemTapped += (sender, itemm) => {
-                person = (global::RemoteBusinessManager.Person) itemm.Item;
-                popupView = new PasswordPopupPage((global::RemoteBusinessManager.Person) itemm.Item, this);
+            personListView.ItemTapped += (sender, args) => {
+                person = (global::RemoteBusinessManager.Person) args.Item;
+                popupView = new PasswordPopupPage((global::RemoteBusinessManager.Person) args.Item, this);
                 Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(popupView);
             };
         }

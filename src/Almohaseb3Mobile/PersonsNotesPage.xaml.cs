@@ -24,7 +24,7 @@ namespace Almohaseb3Mobile
             InitializeComponent();
             this.persons = persons;
             personsListView.ItemsSource = this.persons;
-            personsListView.ItemTapped += (sender, itemm) =>
+            personsListView.ItemTapped += (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };

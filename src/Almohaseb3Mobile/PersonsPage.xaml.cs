@@ -33,10 +33,10 @@ namespace Almohaseb3Mobile
             services                = new WebApiServices(place._IP);
             personsListView.ItemsSource = persons;
             
-            personsListView.ItemTapped += (sender, itemm) =>
+            personsListView.ItemTapped += (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
-                var person = (Person) itemm.Item;
+                var person = (Person) args.Item;
                 Clipboard.SetTextAsync(person.balance);
                 DisplayAlert(" تنبيه", "  تم نسخ القيمة " + person.balance + " إلى الحافظة ","ok");
             };

@@ -243,7 +243,7 @@ namespace Almohaseb3Mobile
             }
         }
 
-        private object AddPerson()
+        private object AddProduct()
         {
             pList.Add(product);
             return null;

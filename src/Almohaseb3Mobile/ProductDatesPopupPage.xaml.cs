@@ -19,15 +19,15 @@ namespace Almohaseb3Mobile{
 
             // ItemIndex is a position in products, so the page's picker and data must list batches
             // in this same order.
-            ProductListView.ItemTapped += (object sender, ItemTappedEventArgs itemm) =>
+            ProductListView.ItemTapped += (object sender, ItemTappedEventArgs args) =>
             {
                 var listView = (ListView)sender;
                 
                 // Clearing the selection removes the row highlight.
                 listView.SelectedItem = null;
                 PopupNavigation.Instance.PopAsync();
-                page.SetPickerIndex(itemm.ItemIndex);
-                page.ShowData(itemm.ItemIndex);
+                page.SetPickerIndex(args.ItemIndex);
+                page.ShowData(args.ItemIndex);
             };
             
             

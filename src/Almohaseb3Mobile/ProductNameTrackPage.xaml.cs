@@ -34,9 +34,9 @@ namespace Almohaseb3Mobile {
             this.activityPlace = activityPlace;
             NavigationPage.SetHasNavigationBar(this, false);
             productsListView.ItemsSource = productsList;
-            productsListView.ItemTapped += (sender, itemm) => {
+            productsListView.ItemTapped += (sender, args) => {
                 ((ListView)sender).SelectedItem = null;
-                var item = (Product)itemm.Item;
+                var item = (Product)args.Item;
                 Navigation.PushAsync(new ProductTrackingPage(item));
             };
         }
@@ -59,17 +59,17 @@ namespace Almohaseb3Mobile {
                     config.SetBackgroundColor(Xamarin.Forms.Color.FromHex("#039be5"));
                     Acr.UserDialogs.UserDialogs.Instance.Toast(config);
                     // While loading, the list shows productDetails, is disabled and shows the
-                    // refresh spinner; NewMethod undoes all three.
+                    // refresh spinner; SearchProducts undoes all three.
                     productsListView.ItemsSource = productDetails;
                     productsListView.IsEnabled = false;
                     productsListView.BeginRefresh();
                     if (productsList != null) {
                         this.productsList.Clear();
                     }
-                    // The query runs off the UI thread so typing stays responsive; NewMethod
+                    // The query runs off the UI thread so typing stays responsive; SearchProducts
                     // marshals its UI changes back.
                     Task.Run(async () => {
-                        await NewMethod();
+                        await SearchProducts();
                     });
                 }
                 catch {
@@ -77,7 +77,7 @@ namespace Almohaseb3Mobile {
             }
         }
         
-        private async Task NewMethod() {
+        private async Task SearchProducts() {
             // This replaces productsList with a new collection rather than filling the old one, so
             // ItemsSource must be set again below.
             this.productsList = await new WebApiServices().GetProductsTrackByName(this.searchBar.Text);
@@ -195,7 +195,7 @@ namespace Almohaseb3Mobile {
                         this.productsList.Clear();
                     }
                     Task.Run(async () => {
-                        await NewMethod();
+                        await SearchProducts();
                     });
                 }
                 catch (Exception ex) {

@@ -19,7 +19,7 @@ namespace Almohaseb3Mobile
             productListView.ItemsSource = products;
             // Clearing the selection fires ItemSelected again with null; that second call only
             // clears it again.
-            productListView.ItemSelected += (sender, itemm) =>
+            productListView.ItemSelected += (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
             };

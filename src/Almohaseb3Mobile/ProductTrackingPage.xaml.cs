@@ -33,8 +33,8 @@ namespace Almohaseb3Mobile
             DetailsListView.ItemsSource = product.DetailsList;
             InvoiceListView.ItemsSource = product.InvoiceList;
             // Clearing the selection stops rows from staying highlighted after a tap.
-            DetailsListView.ItemSelected += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
-            InvoiceListView.ItemSelected += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
+            DetailsListView.ItemSelected += (sender, args) => { ((ListView)sender).SelectedItem = null; };
+            InvoiceListView.ItemSelected += (sender, args) => { ((ListView)sender).SelectedItem = null; };
         }
         public ProductTrackingPage(List<Product> products)
         {
@@ -62,8 +62,8 @@ namespace Almohaseb3Mobile
             {
                 ShowData(0);
             }
-             DetailsListView.ItemSelected += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
-            InvoiceListView.ItemSelected += (sender, itemm) => { ((ListView)sender).SelectedItem = null; };
+             DetailsListView.ItemSelected += (sender, args) => { ((ListView)sender).SelectedItem = null; };
+            InvoiceListView.ItemSelected += (sender, args) => { ((ListView)sender).SelectedItem = null; };
         }
 
         public void SetPickerIndex(int index)

@@ -59,10 +59,10 @@ namespace Almohaseb3Mobile
 
             pfListView.ItemsSource = list;
 
-            pfListView.ItemTapped += async (sender, itemm) =>
+            pfListView.ItemTapped += async (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
-                var product = (RemoteBusinessManager.Profit)itemm.Item;
+                var product = (RemoteBusinessManager.Profit)args.Item;
 
                 using (UserDialogs.Instance.Loading("يرجى الانتظار...", null, null, true, MaskType.Black))
                 {

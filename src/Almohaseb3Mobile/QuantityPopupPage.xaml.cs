@@ -21,7 +21,7 @@ namespace Almohaseb3Mobile
                 productListView.ItemsSource = details;
                 // Clearing the selection removes the row highlight after each tap, since rows only
                 // display values.
-                productListView.ItemTapped += (sender, itemm) =>
+                productListView.ItemTapped += (sender, args) =>
                 {
                     ((ListView)sender).SelectedItem = null;
                 };

@@ -19,7 +19,7 @@ namespace Almohaseb3Mobile.Views
 			this.BindingContext = new GeneralMovementViewModel();
 			// Clearing the selection makes a tapped date row act as a one-off tap and not stay
 			// highlighted.
-			MovementsListView.ItemTapped += (sender, itemm) =>
+			MovementsListView.ItemTapped += (sender, args) =>
 			{
 				((ListView)sender).SelectedItem = null;
 			};
