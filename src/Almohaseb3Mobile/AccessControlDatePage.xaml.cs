@@ -128,9 +128,9 @@ namespace Almohaseb3Mobile
             {
                 // A short delay lets the loading dialog render before the work starts.
                 await Task.Delay(100);
-                bool m = await App.IsConnected();
+                bool isConnected = await App.IsConnected();
 
-                if (!m)
+                if (!isConnected)
                 {
                     await DisplayAlert("تنبيه", App.errorMessage, "ok");
                     return;

@@ -8,19 +8,19 @@ namespace Almohaseb3Mobile
     {
 
 
-        private string namee;
+        private string name;
 
         public string Name
         {
-            get { return namee; }
-            set { namee = value; }
+            get { return name; }
+            set { name = value; }
         }
-        private string datee;
+        private string date;
 
         public string Date
         {
-            get { return datee; }
-            set { datee = value; }
+            get { return date; }
+            set { date = value; }
         }
 
     }

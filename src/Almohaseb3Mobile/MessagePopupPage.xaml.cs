@@ -79,7 +79,7 @@ namespace Almohaseb3Mobile
                 }
                 var toastConfig = new ToastConfig("يرجى ملئ جميع الحقول");
                 toastConfig.SetDuration(3000);
-                toastConfig.SetBackgroundColor((System.Drawing.Color)Xamarin.Forms.Color.FromHex("#039be5"));
+                toastConfig.SetBackgroundColor(Xamarin.Forms.Color.FromHex("#039be5"));
                 UserDialogs.Instance.Toast(toastConfig);
             }
             catch (FeatureNotSupportedException)

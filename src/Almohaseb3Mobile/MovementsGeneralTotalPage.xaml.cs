@@ -27,9 +27,9 @@ namespace Almohaseb3Mobile
                 // highlighted.
                 listView.SelectedItem = null;
             };
-            var _model = BindingContext as BaseViewModel;
-            if (_model != null)
-                _model.LoadCommand.Execute(null);
+            var model = BindingContext as BaseViewModel;
+            if (model != null)
+                model.LoadCommand.Execute(null);
 
         }
         void ListView_ItemTapped(object sender, ItemTappedEventArgs e)

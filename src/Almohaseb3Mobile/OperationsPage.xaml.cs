@@ -939,13 +939,13 @@ namespace Almohaseb3Mobile
 
                             foreach (var move in total.Movements)
                             {
-                                TotalMovementModel Tmodel = new TotalMovementModel();
-                                Tmodel.CustomerName = move.CustomerName;
-                                Tmodel.Value = move.Value;
-                                Tmodel.Paid = move.Paid;
-                                Tmodel.Discount = move.Discount;
+                                TotalMovementModel row = new TotalMovementModel();
+                                row.CustomerName = move.CustomerName;
+                                row.Value = move.Value;
+                                row.Paid = move.Paid;
+                                row.Discount = move.Discount;
 
-                                model.Add(Tmodel);
+                                model.Add(row);
                             }
 
                             models.Add(model);

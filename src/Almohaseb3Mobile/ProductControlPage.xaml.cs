@@ -23,18 +23,18 @@ namespace Almohaseb3Mobile
         /// straight to the offline alert.
         /// </summary>
         private bool isChecked;
-        private RemoteBusinessManager.ActivityPlace activityPlace = new RemoteBusinessManager.ActivityPlace();
+        private ActivityPlace activityPlace = new ActivityPlace();
         private WebApiServices services = new WebApiServices();
-        private RemoteBusinessManager.Product product;
-        private List<RemoteBusinessManager.Product> pList = new List<RemoteBusinessManager.Product>();
-        private ObservableCollection<RemoteBusinessManager.Product> productsRange;
+        private Product product;
+        private List<Product> pList = new List<Product>();
+        private ObservableCollection<Product> productsRange;
 
         public ProductControlPage()
         {
             InitializeComponent();
         }
 
-        public ProductControlPage(RemoteBusinessManager.ActivityPlace activity, int index)
+        public ProductControlPage(ActivityPlace activity, int index)
         {
             InitializeComponent();
 

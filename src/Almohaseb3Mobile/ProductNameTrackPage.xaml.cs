@@ -134,8 +134,8 @@ namespace Almohaseb3Mobile {
                 return true;
             }
             else if (productDetails[0].Msg.Contains("Tunnel") && productDetails[0].Msg.Contains("not found")) {
-                bool done2 = await new WebApiServices().UpdateActivities();
-                if (done2) {
+                bool isUpdated = await new WebApiServices().UpdateActivities();
+                if (isUpdated) {
                     if (WebApiServices.SERVER_ADDRESS != App.activityList[index]._IP) {
                         activityPlace._IP = App.activityList[index]._IP;
                         WebApiServices.SERVER_ADDRESS = activityPlace._IP;
@@ -143,8 +143,7 @@ namespace Almohaseb3Mobile {
                         // recursion when the new address also fails.
                         if (!isChecked) {
                             isChecked = true;
-                            var result = await this.ExecuteGetProductByName(name);
-                            return result;
+                            return await this.ExecuteGetProductByName(name);
                         }
                         else {
                             await DisplayAlert("تنبيه", "المنظومة غير متصلة بالانترنت حاليا. \n حاول لاحقا", "ok");
@@ -198,8 +197,7 @@ namespace Almohaseb3Mobile {
                         await SearchProducts();
                     });
                 }
-                catch (Exception ex) {
-                    string Message = ex.Message;
+                catch {
                 }
             }
         }

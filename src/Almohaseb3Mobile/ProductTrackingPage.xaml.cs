@@ -46,9 +46,9 @@ namespace Almohaseb3Mobile
             {
                 PickerDate.IsVisible = true;
                 List<string> datesList = new List<string>();
-                foreach (Product original in products)
+                foreach (Product product in products)
                 {
-                    datesList.Add(original.ExpiryDate);
+                    datesList.Add(product.ExpiryDate);
                 }
                 // Picker positions match list positions, so SelectedIndex can index products
                 // directly.

@@ -62,7 +62,7 @@ namespace Almohaseb3Mobile
             pfListView.ItemTapped += async (sender, args) =>
             {
                 ((ListView)sender).SelectedItem = null;
-                var product = (RemoteBusinessManager.Profit)args.Item;
+                var day = (RemoteBusinessManager.Profit)args.Item;
 
                 using (UserDialogs.Instance.Loading("يرجى الانتظار...", null, null, true, MaskType.Black))
                 {
@@ -70,8 +70,7 @@ namespace Almohaseb3Mobile
                     // A short delay gives the loading overlay a chance to appear before the
                     // request starts.
                     await Task.Delay(100);
-                    var vData = await services.GetProductProfit(product.Trading_Date, product.Trading_Date);
-                    List<RemoteBusinessManager.Product> products = vData;
+                    List<RemoteBusinessManager.Product> products = await services.GetProductProfit(day.Trading_Date, day.Trading_Date);
                     if (products != null)
                     {
                         if (products.Count == 0)
@@ -92,9 +91,9 @@ namespace Almohaseb3Mobile
 
                             if (update)
                             {
-                                var bRes = await services.UpdateActivities();
+                                var isUpdated = await services.UpdateActivities();
 
-                                if (bRes)
+                                if (isUpdated)
                                 {
                                     // An unchanged address after refresh means the location is
                                     // still unreachable, so the stale tunnel cannot be bypassed.
@@ -123,7 +122,7 @@ namespace Almohaseb3Mobile
                             return;
                         }
 
-                        await Navigation.PushAsync(new ProductProfitPage(products, product.Trading_Date));
+                        await Navigation.PushAsync(new ProductProfitPage(products, day.Trading_Date));
 
                         return;
                     }

@@ -129,7 +129,7 @@ namespace Almohaseb3Mobile
                         else
                         {
                             bool check = false;
-                            foreach (Models.Supplier item in SuppliersTemp)
+                            foreach (Supplier item in SuppliersTemp)
                             {
                                 if (SupplierText.Text.Trim() == item.Name)
                                 {
@@ -142,13 +142,13 @@ namespace Almohaseb3Mobile
                             if (!check)
                             {
                                 invoice.PersonName = SupplierText.Text.Trim();
-                                invoice.Person_No = 0 + "";
+                                invoice.Person_No = "0";
                             }
                         }
                     }
                     else
                     {
-                        invoice.Person_No = ((Models.Supplier)SupplierListView.SelectedItem).PersonNo;
+                        invoice.Person_No = ((Supplier)SupplierListView.SelectedItem).PersonNo;
                     }
                     // The typed invoice number wins over a picked one. InvoiceNumber_TextChanged
                     // clears the list selection whenever text is typed, so the two do not
@@ -265,7 +265,7 @@ namespace Almohaseb3Mobile
         /// </summary>
         private async Task<bool> ExecuteInsertPurchaseInvoice(Invoice invoice)
         {
-            Models.Supplier result = await new WebApiServices().InsertPurchaseInvoice(invoice);
+            Supplier result = await new WebApiServices().InsertPurchaseInvoice(invoice);
             if (result == null)
             {
                 await DisplayAlert("Network error", "حدث خطا اثناء الاتصال بالمنظومة", "ok");
