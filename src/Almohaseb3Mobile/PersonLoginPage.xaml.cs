@@ -1,14 +1,16 @@
 using DordeLin;
+using RemoteBusinessManager;
+using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Almohaseb3Mobile {
-    public partial class PersonLoginPage : global::Xamarin.Forms.ContentPage {
-        private List<global::RemoteBusinessManager.Person> persons;
-        private global::RemoteBusinessManager.Person person;
-        private global::RemoteBusinessManager.ActivityPlace place;
+    public partial class PersonLoginPage : ContentPage {
+        private List<Person> persons;
+        private Person person;
+        private ActivityPlace place;
         private int index;
         private PasswordPopupPage popupView;
 
@@ -21,8 +23,8 @@ namespace Almohaseb3Mobile {
             // Back key closes an open popup first; returning true consumes the press so the page
             // stays.
             if (popupView != null) {
-                if (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count != 0) {
-                    Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
+                if (PopupNavigation.PopupStack.Count != 0) {
+                    PopupNavigation.PopAsync();
                     // Cleared so the next back press, with no popup open, leaves the page through
                     // the base handler.
                     popupView = null;
@@ -36,16 +38,16 @@ namespace Almohaseb3Mobile {
         }
 
         [Obsolete]
-        public PersonLoginPage(List<global::RemoteBusinessManager.Person> people, global::RemoteBusinessManager.ActivityPlace place, int index) {
+        public PersonLoginPage(List<Person> people, ActivityPlace place, int index) {
             InitializeComponent();
             this.place = place;
             this.index = index;
             persons = people;
             personListView.ItemsSource = persons;
             personListView.ItemTapped += (sender, args) => {
-                person = (global::RemoteBusinessManager.Person) args.Item;
-                popupView = new PasswordPopupPage((global::RemoteBusinessManager.Person) args.Item, this);
-                Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(popupView);
+                person = (Person) args.Item;
+                popupView = new PasswordPopupPage(person, this);
+                PopupNavigation.PushAsync(popupView);
             };
         }
 
