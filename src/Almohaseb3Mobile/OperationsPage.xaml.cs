@@ -314,7 +314,7 @@ namespace Almohaseb3Mobile
                 case "بحث بالكاميرا":
 
                     // On Android the scan goes through a platform camera service that receives
-                    // this page. Other platforms push BarcodeScannerPage, which presumably hands
+                    // this page. Other platforms push BarcodeScannerPage, which hands
                     // back its result through CameraBarcode, consumed in OnAppearing.
                     if (Device.RuntimePlatform == Device.Android)
                     {
@@ -868,7 +868,7 @@ namespace Almohaseb3Mobile
 
         /// <summary>
         /// Shows the date and filter popup only after the report user list has loaded, because the
-        /// popup presumably reads ReportUsers from this page.
+        /// popup reads ReportUsers from this page.
         /// </summary>
         private async void GetPersonList(object sender, EventArgs e)
         {
@@ -959,8 +959,8 @@ namespace Almohaseb3Mobile
                     bool isSuccess = await ExecuteGeneralMovementsTotal();
                     if (isSuccess)
                     {
-                        // MovementsGeneralTotalPage is given no data, so it presumably reads
-                        // GeneralMovements from this page, for example through Instance.
+                        // MovementsGeneralTotalPage is given no data; its view model reads
+                        // GeneralMovements from this page through Instance.
                         await Navigation.PushAsync(new MovementsGeneralTotalPage());
                     }
                 }

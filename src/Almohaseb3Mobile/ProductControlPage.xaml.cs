@@ -18,7 +18,7 @@ namespace Almohaseb3Mobile
         /// </summary>
         public static int index;
         /// <summary>
-        /// Guards the single automatic retry after an address refresh. The shown code only ever
+        /// Guards the single automatic retry after an address refresh. This page only ever
         /// sets it to true, so after one retry on this page instance, any later tunnel error goes
         /// straight to the offline alert.
         /// </summary>
