@@ -27,7 +27,7 @@ namespace Almohaseb3Mobile
 
         Product product;
 
-        public static CancellationTokenSource Cts2;
+        public static CancellationTokenSource CtsRange;
         public static CancellationTokenSource Cts;
 
 
@@ -107,11 +107,11 @@ namespace Almohaseb3Mobile
         String keyword;
         async Task GetAvailableRange()
         {
-            // Only the static Cts2 field is cancelled here; no request in this page is started
+            // Only the static CtsRange field is cancelled here; no request in this page is started
             // with its token.
-            if (Cts2 != null)
-                if (!Cts2.IsCancellationRequested)
-                    Cts2.Cancel();
+            if (CtsRange != null)
+                if (!CtsRange.IsCancellationRequested)
+                    CtsRange.Cancel();
 
             bool isConnected = await App.IsConnected();
 

@@ -22,10 +22,10 @@ namespace Almohaseb3Mobile
         public MovementDetailsPage(ObservableCollection<MovementModel> movements)
         {
             InitializeComponent();
-            pfListView.ItemsSource = movements;
+            movementsListView.ItemsSource = movements;
             // Clearing the selection after each tap keeps the row from staying highlighted, so
             // tapping it again still raises ItemTapped.
-            pfListView.ItemTapped += (sender, args) => ((ListView)sender).SelectedItem = null;
+            movementsListView.ItemTapped += (sender, args) => ((ListView)sender).SelectedItem = null;
         }
 
         private void ExtendedLabel_Clicked(object sender, EventArgs e)

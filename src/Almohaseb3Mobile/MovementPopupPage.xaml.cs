@@ -22,9 +22,9 @@ namespace Almohaseb3Mobile
         {
             InitializeComponent();
 
-            pfListView.ItemsSource = details;
+            movementsListView.ItemsSource = details;
             // Clearing the selection on each tap keeps rows from staying highlighted.
-            pfListView.ItemTapped += (sender, args) => { ((ListView)sender).SelectedItem = null; };
+            movementsListView.ItemTapped += (sender, args) => { ((ListView)sender).SelectedItem = null; };
 
             // Money is summed as decimal, so amounts with cents add up exactly.
             decimal v = 0, p = 0;

@@ -27,7 +27,7 @@ namespace Almohaseb3Mobile
                 this.Title = "من " + OperationsPage.Instance.from + "الى " + OperationsPage.Instance.to;
 
             }
-            ProductListView.ItemsSource = movements;
+            MovementsListView.ItemsSource = movements;
 
             // Money is summed as decimal, so amounts with cents add up exactly.
             decimal sum = 0;

@@ -1198,9 +1198,9 @@ namespace RemoteBusinessManager
         }
         public async Task<ObservableCollection<Product>> GetAvailableQuantityRange(int index)
         {
-            // This uses Cts2, a separate token source from the one the name search sets, so the
+            // This uses CtsRange, a separate token source from the one the name search sets, so the
             // two searches on the page stay apart.
-            AvailableQuantityPage.Cts2 = new CancellationTokenSource();
+            AvailableQuantityPage.CtsRange = new CancellationTokenSource();
             try
             {
                 ObservableCollection<Product> products = new ObservableCollection<Product>();

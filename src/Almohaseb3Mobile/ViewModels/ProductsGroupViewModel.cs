@@ -26,7 +26,7 @@ namespace Almohaseb3Mobile.ViewModels
             set => SetProperty(ref items, value);
         }
 
-        public  Command LoadHotelsCommand { get; set; }
+        public  Command LoadItemsCommand { get; set; }
         public Command<ProductViewModel> RefreshItemsCommand { get; set; }
         public ProductsGroupViewModel()
         {
@@ -35,7 +35,7 @@ namespace Almohaseb3Mobile.ViewModels
             // up the new collection.
             Items = new ObservableCollection<ProductViewModel>();  
             
-            LoadHotelsCommand = new Command(async () => await ExecuteLoadItemsCommandAsync());
+            LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommandAsync());
             RefreshItemsCommand = new Command<ProductViewModel>(item => ExecuteRefreshItemsCommand(item));
         }
 
@@ -47,7 +47,6 @@ namespace Almohaseb3Mobile.ViewModels
         {
             if (Items != null)
             {
-                List<ProductViewModel> stringList = Items.Where(s => s.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)).ToList();
                 Items.Clear();
                 foreach (var product in productsList.Where(p => p.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
                 {
