@@ -95,7 +95,7 @@ namespace Almohaseb3Mobile
                         await DisplayAlert("تنبيه", "يرجى ادخال الكمية المراد اضافتها ", "ok");
                         return;
                     }
-                    else if (float.Parse(BuyPrice.Text) / currentProduct.Units[ContainerPicker2.SelectedIndex].Unit_OldQuantity > float.Parse(WholesalePrice.Text) / currentProduct.Units[ContainerPicker3.SelectedIndex].Unit_OldQuantity)
+                    else if (float.Parse(BuyPrice.Text) / currentProduct.Units[BuyPriceContainerPicker.SelectedIndex].Unit_OldQuantity > float.Parse(WholesalePrice.Text) / currentProduct.Units[WholesaleContainerPicker.SelectedIndex].Unit_OldQuantity)
                     {
                         bool answer = await DisplayAlert("تنبيه", "سعر الشراء أكبر من سعر الجملة هل ترغب في متابعة التسجيل؟", "نعم", "لا");
                         if (!answer)
@@ -105,7 +105,7 @@ namespace Almohaseb3Mobile
                     }
                     // This is a plain if, not else-if, so it runs even after the user accepts the
                     // wholesale warning. Both warnings can appear one after the other.
-                    if (float.Parse(BuyPrice.Text) / currentProduct.Units[ContainerPicker2.SelectedIndex].Unit_OldQuantity > float.Parse(PeoplePrice.Text) / currentProduct.Units[ContainerPicker4.SelectedIndex].Unit_OldQuantity)
+                    if (float.Parse(BuyPrice.Text) / currentProduct.Units[BuyPriceContainerPicker.SelectedIndex].Unit_OldQuantity > float.Parse(PeoplePrice.Text) / currentProduct.Units[PeopleContainerPicker.SelectedIndex].Unit_OldQuantity)
                     {
                         bool answer = await DisplayAlert("تنبيه", "سعر الشراء أكبر من سعر الجمهور هل ترغب في متابعة التسجيل؟", "نعم", "لا");
                         if (!answer)
@@ -175,15 +175,15 @@ namespace Almohaseb3Mobile
                     // Quantity is stored in base units: the entered count times the chosen unit's
                     // Unit_OldQuantity. Entering 3 in a unit whose Unit_OldQuantity is 12 sends
                     // 36.
-                    float quantityAdded = float.Parse(AddedQuantity.Text) * currentProduct.Units[ContainerPicker.SelectedIndex].Unit_OldQuantity;
+                    float quantityAdded = float.Parse(AddedQuantity.Text) * currentProduct.Units[QuantityContainerPicker.SelectedIndex].Unit_OldQuantity;
                     // The buying price is turned into a price per base unit by dividing by the
                     // chosen unit's Unit_OldQuantity. A price of 60 for a unit of 12 becomes 5.
-                    float purchasePrice = float.Parse(BuyPrice.Text) / currentProduct.Units[ContainerPicker2.SelectedIndex].Unit_OldQuantity; ;
+                    float purchasePrice = float.Parse(BuyPrice.Text) / currentProduct.Units[BuyPriceContainerPicker.SelectedIndex].Unit_OldQuantity; ;
                     // The wholesale price is scaled by Unit_Inverted, not divided by
                     // Unit_OldQuantity like the buying price, so the two prices reach the server
                     // through different conversions.
-                    float chargeValue = float.Parse(WholesalePrice.Text) * currentProduct.Units[ContainerPicker3.SelectedIndex].Unit_Inverted;
-                    float chargeValue2 = float.Parse(PeoplePrice.Text) * currentProduct.Units[ContainerPicker4.SelectedIndex].Unit_Inverted;
+                    float chargeValue = float.Parse(WholesalePrice.Text) * currentProduct.Units[WholesaleContainerPicker.SelectedIndex].Unit_Inverted;
+                    float chargeValue2 = float.Parse(PeoplePrice.Text) * currentProduct.Units[PeopleContainerPicker.SelectedIndex].Unit_Inverted;
                     // Serial-tracked items open a popup that collects serials for the quantity in
                     // base units. A null result means the user cancelled, and nothing is sent.
                     if (currentProduct.ItemSn)
@@ -235,10 +235,10 @@ namespace Almohaseb3Mobile
                         // starts clean. The supplier and invoice fields stay, so more lines can be
                         // added to the same invoice.
                         currentProduct = null;
-                        ContainerPicker.ItemsSource = null;
-                        ContainerPicker2.ItemsSource = null;
-                        ContainerPicker3.ItemsSource = null;
-                        ContainerPicker4.ItemsSource = null;
+                        QuantityContainerPicker.ItemsSource = null;
+                        BuyPriceContainerPicker.ItemsSource = null;
+                        WholesaleContainerPicker.ItemsSource = null;
+                        PeopleContainerPicker.ItemsSource = null;
                         PlacePicker.ItemsSource = null;
                         BuyPrice.Text = "";
                         WholesalePrice.Text = "";
@@ -382,7 +382,7 @@ namespace Almohaseb3Mobile
                     CommercialNameListView.IsVisible = true;
                 }
                 CommercialNameListView.BeginRefresh();
-                await GetAvailableRangeByName(e.NewTextValue);
+                await GetProductsNames(e.NewTextValue);
                 CommercialNameListView.EndRefresh();
             }
         }
@@ -391,7 +391,7 @@ namespace Almohaseb3Mobile
         /// Any earlier name search token is cancelled before the new request. The list is replaced
         /// only when the request succeeds, so failed searches leave the previous results on screen.
         /// </summary>
-        public async Task GetAvailableRangeByName(string keyword)
+        public async Task GetProductsNames(string keyword)
         {
             if (CtsProductName != null)
             {
@@ -408,7 +408,7 @@ namespace Almohaseb3Mobile
             }
             else
             {
-                bool result = await ExecuteGetAvailableRangeByName(keyword);
+                bool result = await ExecuteGetProductsNames(keyword);
                 if (result)
                 {
                     if (productNames == null)
@@ -428,7 +428,7 @@ namespace Almohaseb3Mobile
             }
         }
 
-        private async Task<bool> ExecuteGetAvailableRangeByName(string keyword)
+        private async Task<bool> ExecuteGetProductsNames(string keyword)
         {
             // The search always asks for the first page, so currentIndex is reset here.
             currentIndex = 0;
@@ -462,7 +462,7 @@ namespace Almohaseb3Mobile
                             if (!isChecked)
                             {
                                 isChecked = true;
-                                return await ExecuteGetAvailableRangeByName(keyword);
+                                return await ExecuteGetProductsNames(keyword);
                             }
                             else
                             {
@@ -529,7 +529,7 @@ namespace Almohaseb3Mobile
                     }
                     catch
                     {
-                        await GetAvailableRangeByName(CommercialName.Text.Trim());
+                        await GetProductsNames(CommercialName.Text.Trim());
                     }
 
                     Indicator.IsVisible = false;
@@ -616,15 +616,15 @@ namespace Almohaseb3Mobile
             {
                 units.Add(item.Unit_Type);
             }
-            ContainerPicker.ItemsSource = units;
-            ContainerPicker2.ItemsSource = units;
-            ContainerPicker3.ItemsSource = units;
-            ContainerPicker4.ItemsSource = units;
+            QuantityContainerPicker.ItemsSource = units;
+            BuyPriceContainerPicker.ItemsSource = units;
+            WholesaleContainerPicker.ItemsSource = units;
+            PeopleContainerPicker.ItemsSource = units;
 
-            ContainerPicker.SelectedIndex = 0;
-            ContainerPicker2.SelectedIndex = 0;
-            ContainerPicker3.SelectedIndex = 0;
-            ContainerPicker4.SelectedIndex = 0;
+            QuantityContainerPicker.SelectedIndex = 0;
+            BuyPriceContainerPicker.SelectedIndex = 0;
+            WholesaleContainerPicker.SelectedIndex = 0;
+            PeopleContainerPicker.SelectedIndex = 0;
             SnList = currentProduct.SnList;
 
             List<string> places = new List<string>();

@@ -116,13 +116,13 @@ namespace Almohaseb3Mobile.Tests
         public void Quantity_and_prices_are_converted_from_their_units()
         {
             using var phone = OpenPurchases();
-            Assert.Contains("[Picker ContainerPicker: علبة / 2 items]", Search(phone, "1002"));
+            Assert.Contains("[Picker QuantityContainerPicker: علبة / 2 items]", Search(phone, "1002"));
             phone.Type("AddedQuantity", "2");
-            phone.Pick("ContainerPicker", "كرتونة");
+            phone.Pick("QuantityContainerPicker", "كرتونة");
             phone.Type("BuyPrice", "100");
-            phone.Pick("ContainerPicker2", "كرتونة");
+            phone.Pick("BuyPriceContainerPicker", "كرتونة");
             phone.Type("WholesalePrice", "84");
-            phone.Pick("ContainerPicker3", "كرتونة");
+            phone.Pick("WholesaleContainerPicker", "كرتونة");
             phone.Type("PeoplePrice", "9");
             phone.Row(2, "SupplierListView");
             phone.Type("InvoiceNumber", "700");
