@@ -22,8 +22,7 @@ namespace Almohaseb3Mobile
 			}
 			Task.Run(async () =>
 			{
-				var result = await new RemoteBusinessManager.WebApiServices().UpdateActivities();
-				return result;
+				return await new RemoteBusinessManager.WebApiServices().UpdateActivities();
 			}).ContinueWith(x =>
 			{
 				// This runs whether the update succeeded, faulted or was cancelled, so the main
@@ -43,10 +42,10 @@ namespace Almohaseb3Mobile
 		}
 		System.Collections.ObjectModel.ObservableCollection<RemoteBusinessManager.ActivityPlace>  GetSerializedList()
 		{
-			var inventoryJson = Xamarin.Forms.DependencyService.Get<RemoteBusinessManager.IFileService>().GetUserFile(productPath);
+			var json = Xamarin.Forms.DependencyService.Get<RemoteBusinessManager.IFileService>().GetUserFile(productPath);
 		 
-			var products = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<RemoteBusinessManager.ActivityPlace>>(inventoryJson);
-			return products;
+			var activities = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<RemoteBusinessManager.ActivityPlace>>(json);
+			return activities;
 		}
 	}
 
