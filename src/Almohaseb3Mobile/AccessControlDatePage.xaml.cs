@@ -23,7 +23,7 @@ namespace Almohaseb3Mobile
         public AccessControlDatePage(ActivityPlace place, int index)
         {
             InitializeComponent();
-            if(Device.RuntimePlatform == "iOS")
+            if(Device.RuntimePlatform == Device.iOS)
             {
             datePicker.BackgroundColor = Color.White;
 

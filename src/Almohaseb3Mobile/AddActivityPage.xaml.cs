@@ -39,7 +39,7 @@ namespace Almohaseb3Mobile
         }
         void InitializeFields()
         {
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 name.BackgroundColor = Color.FromHex("#eeeeee");
                 ID.BackgroundColor = Color.FromHex("#eeeeee");

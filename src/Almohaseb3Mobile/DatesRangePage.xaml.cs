@@ -22,7 +22,7 @@ namespace Almohaseb3Mobile
         {
             InitializeComponent();
 
-            if(Device.RuntimePlatform == "iOS")
+            if(Device.RuntimePlatform == Device.iOS)
             {
                 dateFromPicker.BackgroundColor = Color.White;
                 dateToPicker.BackgroundColor = Color.White;

@@ -38,7 +38,7 @@ namespace Almohaseb3Mobile
             this.place = place;
             this.index = index;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 dateFromPicker.BackgroundColor = Color.White;
                 dateToPicker.BackgroundColor = Color.White;

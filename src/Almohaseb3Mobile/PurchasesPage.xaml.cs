@@ -713,7 +713,7 @@ namespace Almohaseb3Mobile
                         InvoiceNumberListView.ItemsSource = SupplierInvoices;
                         // On Android the view scrolls to a y position equal to the content height.
                         // Elsewhere it scrolls to the element's end after a short delay.
-                        if (Device.RuntimePlatform == "Android")
+                        if (Device.RuntimePlatform == Device.Android)
                         {
                             await MyScrollView.ScrollToAsync(0, stkMain.Height, true);
                         }
