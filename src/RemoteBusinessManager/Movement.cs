@@ -30,7 +30,7 @@ namespace RemoteBusinessManager
                 type = value;
             } }
         public string Date_paid { get {
-                return GetFormatedDate();
+                return GetFormattedDate();
             } set {
                 date = value;
             } }
@@ -39,7 +39,7 @@ namespace RemoteBusinessManager
         /// Keeps only the part before 'T', e.g. "2020-05-01T10:00:00" gives "2020-05-01"; a null
         /// date throws here.
         /// </summary>
-        private string GetFormatedDate()
+        private string GetFormattedDate()
         {
             return date.Split('T')[0];
         }
