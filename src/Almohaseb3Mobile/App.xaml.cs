@@ -40,7 +40,7 @@ namespace Almohaseb3Mobile
         }
 
 
-        public static async System.Threading.Tasks.Task<bool> IsConnected()
+        public static async Task<bool> IsConnected()
         {
             if (CrossConnectivity.Current.IsConnected)
                 return true;
@@ -50,7 +50,7 @@ namespace Almohaseb3Mobile
             return false;
         
         }
-        public static async System.Threading.Tasks.Task<string> CheckTunnel(string address)
+        public static async Task<string> CheckTunnel(string address)
         {
             HttpClient httpClient = new HttpClient();
             httpClient.Timeout = TimeSpan.FromSeconds(7);

@@ -36,7 +36,7 @@ namespace Almohaseb3Mobile
             dateFromPicker.MinimumDate = Convert.ToDateTime(date);
             dateFromPicker.MaximumDate = DateTime.Now;
             dateToPicker.MaximumDate = DateTime.Now;
-            dateFromPicker.DateSelected += (e, args) =>
+            dateFromPicker.DateSelected += (sender, args) =>
             {
                 dateToPicker.IsEnabled = true;
                 dateToPicker.MinimumDate = dateFromPicker.Date;
