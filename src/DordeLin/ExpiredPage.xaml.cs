@@ -26,7 +26,7 @@ namespace DordeLin
 		    NavigationPage.SetHasNavigationBar(this, false);
 		    services = new WebApiServices(ip);
 		    productListView.ItemsSource = products;
-		    productListView.ItemTapped += (sender, item) =>
+		    productListView.ItemTapped += (sender, args) =>
 		    {
 			    ((ListView)sender).SelectedItem = null;
 		    };
