@@ -67,11 +67,11 @@ namespace Almohaseb3Mobile
 
             // Reaching the last visible item triggers loading of the next page, which starts at
             // the index just past that item.
-            productListView.ItemAppearing += async (sender, item) =>
+            productListView.ItemAppearing += async (sender, args) =>
             {
                 if (products != null)
                 {
-                    currentIndex = products.IndexOf((Product)item.Item);
+                    currentIndex = products.IndexOf((Product)args.Item);
                     // isRange is set while a page is loading, so the last item appearing again
                     // meanwhile does not ask for the same page twice.
                     if (currentIndex == (products.Count - 1) && !isRange)

@@ -56,7 +56,7 @@ namespace Almohaseb3Mobile
 
             UserPicker.ItemsSource = usernames;
             UserPicker.SelectedIndex = 0;
-            UserPicker.SelectedIndexChanged += (sender, s) =>
+            UserPicker.SelectedIndexChanged += (sender, args) =>
             {
                 int index = ((Picker)sender).SelectedIndex;
                 // The picker index maps directly into ReportUsers, which relies on usernames being
@@ -136,7 +136,7 @@ namespace Almohaseb3Mobile
 
         }
 
-        private void movAll_CheckedChanged(object sender, CheckedChangedEventArgs e)
+        private void MovementType_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             // Guard against re-entry: setting IsChecked in code raises CheckedChanged again, and
             // without this flag each box would add its code a second time while "all" is being

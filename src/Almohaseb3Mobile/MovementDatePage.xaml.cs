@@ -30,10 +30,10 @@ namespace Almohaseb3Mobile
             InitializeComponent();
         }
 
-        public MovementDatePage(Person person,string from,ActivityPlace place,int index)
+        public MovementDatePage(Person person,string title,ActivityPlace place,int index)
         {
             InitializeComponent();
-            Title = from;
+            Title = title;
             this.person = person;
             this.place = place;
             this.index = index;
@@ -120,12 +120,12 @@ namespace Almohaseb3Mobile
                         {
                             // A non-empty result can be an error. The server reports a missing
                             // tunnel through the first record's Msg.
-                            var question = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
+                            var update = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
 
-                            if (question)
+                            if (update)
                             {
-                                var response = await services.UpdateActivities();
-                                if (response)
+                                var isUpdated = await services.UpdateActivities();
+                                if (isUpdated)
                                 {
                                     // Compares the shared address with the refreshed entry for
                                     // this place. If it is unchanged, the system is treated as
@@ -188,12 +188,12 @@ namespace Almohaseb3Mobile
                         }
                         else if (movements[0].Msg != null && movements[0].Msg.Contains("Tunnel") && movements[0].Msg.Contains("not found"))
                         {
-                            var question = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
+                            var update = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
 
-                            if (question)
+                            if (update)
                             {
-                                var response = await services.UpdateActivities();
-                                if (response)
+                                var isUpdated = await services.UpdateActivities();
+                                if (isUpdated)
                                 {
                                     if (WebApiServices.SERVER_ADDRESS != App.activityList[index]._IP)
                                     {

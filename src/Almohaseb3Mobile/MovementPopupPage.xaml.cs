@@ -27,7 +27,7 @@ namespace Almohaseb3Mobile
             movementsListView.ItemTapped += (sender, args) => { ((ListView)sender).SelectedItem = null; };
 
             // Money is summed as decimal, so amounts with cents add up exactly.
-            decimal v = 0, p = 0;
+            decimal totalValue = 0, totalPaid = 0;
             foreach (var item in details)
             {
                 // Blank or whitespace-only entries are skipped rather than parsed; a null Value
@@ -38,18 +38,18 @@ namespace Almohaseb3Mobile
 
                     // Parsed with the current culture; non-numeric text throws out of the
                     // constructor.
-                    v += decimal.Parse(item.Value);
+                    totalValue += decimal.Parse(item.Value);
                 }
                 if (!item.Paid.Trim().Equals(""))
                 {
 
-                    p += decimal.Parse(item.Paid);
+                    totalPaid += decimal.Parse(item.Paid);
                 }
             }
 
             // An empty list shows 0 for both totals.
-            valueLabel.Text = v.ToString()+" دينار";
-            paidLabel.Text = p.ToString()+" دينار";
+            valueLabel.Text = totalValue.ToString()+" دينار";
+            paidLabel.Text = totalPaid.ToString()+" دينار";
         }
 
     }

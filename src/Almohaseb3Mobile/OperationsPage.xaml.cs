@@ -1343,10 +1343,10 @@ namespace Almohaseb3Mobile
         /// Sets from, to and personNo but not accounts, so accounts keeps whatever value the last
         /// movement report left there.
         /// </summary>
-        public async Task GetTreasuriesMovements(string dfrom, string dto, string userNo)
+        public async Task GetTreasuriesMovements(string dateFrom, string dateTo, string userNo)
         {
-            this.from = dfrom;
-            this.to = dto;
+            this.from = dateFrom;
+            this.to = dateTo;
             this.personNo = userNo;
 
             using (UserDialogs.Instance.Loading("يرجى الانتظار...", null, null, true, MaskType.Black))

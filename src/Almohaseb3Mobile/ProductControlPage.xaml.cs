@@ -180,8 +180,7 @@ namespace Almohaseb3Mobile
             {
                 // Platforms other than iOS get all expiry periods in one tabbed page instead of
                 // the action sheet.
-                var tabbedPage = new ExpiryTabbedPage(activityPlace);
-                page = tabbedPage;
+                page = new ExpiryTabbedPage(activityPlace);
             }
             using var dialog = UserDialogs.Instance.Loading("يرجى الانتظار...", maskType: MaskType.Gradient);
             await Task.Delay(100);
@@ -276,8 +275,8 @@ namespace Almohaseb3Mobile
                     // Same refresh and single retry as the discharged-products path, and it shares
                     // the same isChecked guard. A retry used by either path uses up the retry for
                     // both.
-                    var res = await services.UpdateActivities();
-                    if (res)
+                    var isUpdated = await services.UpdateActivities();
+                    if (isUpdated)
                     {
                         if (WebApiServices.SERVER_ADDRESS != App.activityList[index]._IP)
                         {
@@ -384,11 +383,11 @@ namespace Almohaseb3Mobile
                     // branch ends the handler with no feedback.
                     if (products[0].Msg.Contains("Tunnel") && products[0].Msg.Contains("not found"))
                     {
-                        var opt = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
-                        if (opt)
+                        var update = await DisplayAlert("تنبيه", "يجب تحديث البيانات قبل الاستمرار", "تحديث", "الغاء");
+                        if (update)
                         {
-                            var res = await services.UpdateActivities();
-                            if (res)
+                            var isUpdated = await services.UpdateActivities();
+                            if (isUpdated)
                             {
                                 if (WebApiServices.SERVER_ADDRESS != App.activityList[index]._IP)
                                 {

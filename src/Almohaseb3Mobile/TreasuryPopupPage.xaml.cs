@@ -26,7 +26,7 @@ namespace Almohaseb3Mobile
 			}
 			UserPicker.ItemsSource = usernames;
 			UserPicker.SelectedIndex = 0;
-			UserPicker.SelectedIndexChanged += (sender, s) =>
+			UserPicker.SelectedIndexChanged += (sender, args) =>
 			{
 				var selectedIndex = ((Picker)sender).SelectedIndex;
 				// The picker index maps straight onto ReportUsers because usernames was filled
