@@ -2,9 +2,9 @@ namespace RemoteBusinessManager
 {
     public interface IFileService
     {
-        bool IsFileExist(string keyword);
-        string GetUserFile(string keyword);
-        string WriteUserFile(string info, string keyword);
-        void DeleteUserFile(string keyword);
+        bool IsFileExist(string fileName);
+        string GetUserFile(string fileName);
+        string WriteUserFile(string info, string fileName);
+        void DeleteUserFile(string fileName);
     }
 }

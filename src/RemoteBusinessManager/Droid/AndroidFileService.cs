@@ -14,12 +14,12 @@ namespace RemoteBusinessManager.Droid
         }
 
         /// <summary>
-        /// Each method resolves the keyword against the app's Personal folder.
+        /// Each method resolves the file name against the app's Personal folder.
         /// </summary>
-        public void DeleteUserFile(string keyword)
+        public void DeleteUserFile(string fileName)
         {
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var path = Path.Combine(documentsPath, keyword);
+            var path = Path.Combine(documentsPath, fileName);
 
             // The full path is combined again in IsFileExist; since it is rooted, Path.Combine
             // keeps it unchanged.
@@ -29,10 +29,10 @@ namespace RemoteBusinessManager.Droid
             }
         }
 
-        public string GetUserFile(string keyword)
+        public string GetUserFile(string fileName)
         {
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var path = Path.Combine(documentsPath, keyword);
+            var path = Path.Combine(documentsPath, fileName);
             // Throws when the file is missing, so callers should test IsFileExist first.
             using (StreamReader sr = File.OpenText(path))
             {
@@ -49,10 +49,10 @@ namespace RemoteBusinessManager.Droid
 
         }
 
-        public bool IsFileExist(string keyword)
+        public bool IsFileExist(string fileName)
         {
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var path = Path.Combine(documentsPath, keyword);
+            var path = Path.Combine(documentsPath, fileName);
             if (File.Exists(path))
             {
                 return true;
@@ -60,11 +60,11 @@ namespace RemoteBusinessManager.Droid
             return false;
         }
 
-        public string WriteUserFile(string info, string keyword)
+        public string WriteUserFile(string info, string fileName)
         {
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-			var path = Path.Combine(documentsPath, keyword);
+			var path = Path.Combine(documentsPath, fileName);
 
 
             // CreateText replaces any file already there, and WriteLine adds a trailing newline,
