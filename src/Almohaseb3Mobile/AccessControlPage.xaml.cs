@@ -23,9 +23,9 @@ namespace Almohaseb3Mobile
             this.Title = Convert.ToDateTime(list[0].Date).ToShortDateString();
             for (int i = 0; i < list.Count; i++)
             {
-                DateTime s = Convert.ToDateTime(list[i].Date);
+                DateTime time = Convert.ToDateTime(list[i].Date);
                 // This changes the caller's own objects, so a reused list no longer holds the day.
-                list[i].Date = s.ToShortTimeString();
+                list[i].Date = time.ToShortTimeString();
             }
             AccessControlListView.ItemsSource = list;
             AccessControlListView.ItemSelected += (sender,args) =>

@@ -59,8 +59,7 @@ namespace Almohaseb3Mobile
             // The body is returned whatever the status code. Going past the 7-second timeout
             // throws instead of returning.
             var response = await httpClient.GetAsync(uri);
-            var result = await response.Content.ReadAsStringAsync();
-            return result;
+            return await response.Content.ReadAsStringAsync();
 
         }
 

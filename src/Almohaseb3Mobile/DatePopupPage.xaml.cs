@@ -31,20 +31,6 @@ namespace Almohaseb3Mobile
             InitializeComponent();
           
 
-            List<string> movesNames = new List<string>
-            {
-                "الكل","مبيعات نقدية","مبيعات بالآجل","مردودات نقدية","مردودات بالآجل","حجوزات","إلغاء حجوزات",
-                "مشتريات","مردودات مشتريات",
-                "إيرادات خارجية",   "إلغاء إيرادات خارجية",
-                "مصروفات عامة",     "إلغاء مصروفات عامة",
-                "مسحوبات شركاء",    "إلغاء مسحوبات شركاء",
-                "بضاعة مفقودة",     "إلغاء بضاعة مفقودة",
-                "بضاعة تالفة",      "إلغاء بضاعة تالفة",
-                "أصول ثابتة",       "إلغاء أصول ثابتة",
-                "مصروفات مشتريات",  "إلغاء مصروفات مشتريات",
-                "رصيد مدين","رصيد دائن", "صرف عهدة", "إرجاع عهدة"
-
-            };
 
             // Adds "all users" at index 0 of the caller's list, which keeps picker indexes aligned
             // with ReportUsers; the caller fetches that list anew before each popup.

@@ -22,11 +22,11 @@ namespace Almohaseb3Mobile
             float sum = 0;
 
 
-            foreach (Product i in products)
+            foreach (Product product in products)
             {
                 // Total is parsed with the current culture, and null or non-numeric text throws,
                 // so the page is never built.
-                sum += float.Parse(i.Total);
+                sum += float.Parse(product.Total);
             }
 
             // An empty list shows 0.00, and 12.5 shows as 12.50.

@@ -141,8 +141,7 @@ namespace Almohaseb3Mobile
                 }
 
                 WebApiServices ws = new WebApiServices(place._IP);
-                var per = await ws.GetPersonsCredentials();
-                return per;
+                return await ws.GetPersonsCredentials();
             }
         }
 

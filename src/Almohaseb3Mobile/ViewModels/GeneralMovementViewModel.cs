@@ -25,15 +25,15 @@ namespace Almohaseb3Mobile.ViewModels
         {
             GeneralMovements = OperationsPage.Instance.GeneralMovements;
 
-            foreach (GeneralMovement i in GeneralMovements)
+            foreach (GeneralMovement group in GeneralMovements)
             {
-                foreach (var v in i.Movements)
+                foreach (var movement in group.Movements)
                 {
                     // decimal.Parse throws on null or non-numeric text, and it reads numbers using
                     // the current culture.
-                    sumValues += decimal.Parse(v.Value);
-                    sumPaid += decimal.Parse(v.Paid);
-                    sumDiscount += decimal.Parse(v.Discount);
+                    sumValues += decimal.Parse(movement.Value);
+                    sumPaid += decimal.Parse(movement.Paid);
+                    sumDiscount += decimal.Parse(movement.Discount);
                 }   
             }
             MovementsGeneralTotalPage.Instance.SetTotals(sumValues.ToString(), sumPaid.ToString(), sumDiscount.ToString());

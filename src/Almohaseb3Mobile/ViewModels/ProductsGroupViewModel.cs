@@ -50,8 +50,7 @@ namespace Almohaseb3Mobile.ViewModels
                 Items.Clear();
                 foreach (var product in productsList.Where(p => p.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
                 {
-                    ProductViewModel t = new ProductViewModel(product, false);
-                    Items.Add(t);
+                    Items.Add(new ProductViewModel(product, false));
                 }
                 // Expanded is set only after every item is added, so every row starts open.
                 foreach (ProductViewModel i in Items)
@@ -98,8 +97,7 @@ namespace Almohaseb3Mobile.ViewModels
                         Items.Clear();
                         foreach (var product in productsList)
                         {
-                            ProductViewModel x = new ProductViewModel(product, false);
-                            Items.Add(x);
+                            Items.Add(new ProductViewModel(product, false));
                         }
                         foreach (ProductViewModel i in Items)
                         {
